@@ -81,6 +81,7 @@ namespace Drametix.GeODinXtn
       DbCnnPwd = null;
 
       ParseADOConnection(connectionString);
+      if (string.IsNullOrEmpty(DbCnnPrv)) { ParseFireDACConnection(DbRef.FireDACConnection); }
 
       DbCnnPwd = DecryptPwd(DbCnnPwd);
 
@@ -378,7 +379,7 @@ namespace Drametix.GeODinXtn
       if (DbPrv == null)
       {
         //  Exception-Vorbereitung...
-        sMsg = GxEnv.ResxText("GxDbCnn_Exc_PoviderError", "\n", DbName);
+        sMsg = GxEnv.ResxText("GxDbCnn_Exc_ProviderError", "\n", DbName);
         throw new GxDbCnnException(enumExcLevel.Primary, sMsg);
       }
       //

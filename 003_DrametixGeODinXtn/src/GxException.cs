@@ -8,6 +8,39 @@ using System.Runtime.Serialization;
 namespace Drametix.GeODinXtn
     {
     /// <summary>
+    /// Base of the add-in's exceptions, with a level and a help keyword.
+    /// </summary>
+    [System.Serializable]
+    public class GxException : System.Exception
+        {
+        public GxException()
+            {
+            }
+        public GxException(string message) : base(message)
+            {
+            }
+        public GxException(string message, System.Exception inner) : base(message, inner)
+            {
+            }
+        public GxException(enumExcLevel level, string message, System.Exception inner) : base(message, inner)
+            {
+            ExcLevel = level;
+            }
+        public enumExcLevel ExcLevel { get; protected set; }
+        public virtual string HelpKeyword
+            {
+            get { return HelpLink; }
+            }
+        }
+
+    // *************************************************** GxHelpIndex
+
+    public static class GxHelpIndex
+        {
+        public const string GxSettings = "GxSettings";
+        }
+
+    /// <summary>
     /// Raised for datastore failures. The constructors with a level set ExcLevel after the base
     /// call. The other constructors leave it at whatever GxException sets.
     /// </summary>
@@ -58,7 +91,7 @@ namespace Drametix.GeODinXtn
         public GxDbCnnException(string message, System.Exception inner) : base(message, inner)
             {
             }
-        public GxDbCnnException(enumExcLevel level, string message, System.Exception inner) : base(message, inner)
+        public GxDbCnnException(enumExcLevel level, string message, System.Exception inner = null) : base(message, inner)
             {
             ExcLevel = level;
             }
@@ -87,7 +120,7 @@ namespace Drametix.GeODinXtn
         public GxDbCnnOpenFailed(string message, System.Exception inner) : base(message, inner)
             {
             }
-        public GxDbCnnOpenFailed(enumExcLevel level, string message, System.Exception inner) : base(message, inner)
+        public GxDbCnnOpenFailed(enumExcLevel level, string message, System.Exception inner = null) : base(message, inner)
             {
             ExcLevel = level;
             }

@@ -1,0 +1,72 @@
+using System.Threading.Tasks;
+using ArcGIS.Desktop.Core;
+using ArcGIS.Desktop.Framework;
+using ArcGIS.Desktop.Framework.Contracts;
+using Drametix.GeODinXtn.DM;
+using Drametix.GeODinXtn.FW;
+
+namespace Drametix.GeODinXtn.AGP
+{
+    /// <summary>
+    /// The add-in's module (Config.daml): binds the core to ArcGIS Pro and keeps the package
+    /// link in the project's settings (GxDocSettings).
+    /// </summary>
+    internal class GXtnModule : Module
+    {
+        internal const string ModuleID = "Drametix_GeODinXtn_AGP_Module";
+
+        private static GXtnModule _this = null;
+
+        public static GXtnModule Current
+        {
+            get { return _this ?? (_this = (GXtnModule)FrameworkApplication.FindModule(ModuleID)); }
+        }
+
+        protected override bool Initialize()
+        {
+            GxEnv.AppSubDir = "pgtn";
+            GXtn.Initialize(GXtnArcPro.Instance);
+            return true;
+        }
+
+        protected override void Uninitialize()
+        {
+            GXtn.Data.Close();
+        }
+
+        /// <summary>
+        /// Reads the project's header and reopens the package it links.
+        /// </summary>
+        protected override Task OnReadSettingsAsync(ModuleSettingsReader settings)
+        {
+            GxDocSettings docSettings = new GxDocSettings();
+            foreach (string name in docSettings.Names)
+            {
+                docSettings.SetItem(name, settings.Get(name));
+            }
+            docSettings.DocPath = Project.Current.URI;
+            GXtn.Settings.DocSettings = docSettings;
+
+            if (docSettings.HasPkgPath)
+            {
+                GXtn.Data.Open(docSettings);
+            }
+            return Task.FromResult(0);
+        }
+
+        /// <summary>
+        /// Writes the header of the project being saved.
+        /// </summary>
+        protected override Task OnWriteSettingsAsync(ModuleSettingsWriter settings)
+        {
+            GxDocSettings docSettings = GXtn.Settings.DocSettings;
+            docSettings.SavingDocPath = Project.Current.URI;
+            docSettings.Update_OnWrite();
+            foreach (var item in docSettings.Items)
+            {
+                settings.Add(item.Key, item.Value);
+            }
+            return Task.FromResult(0);
+        }
+    }
+}
