@@ -766,7 +766,7 @@ namespace Drametix.GeODinXtn
         string colName = "EPSG";
         // Groups the stored SQL as a subquery, so that SQL must expose an SQL_EPSG column and must
         // not end with its own semicolon.
-        string epsg_SQL = string.Format("select SQL_EPSG as {0}, Count(SQL_EPSG) as {1}_CNT from ({2}) group by SQL_EPSG;", colName, colName, SQL);
+        string epsg_SQL = string.Format("select SQL_EPSG as {0}, Count(SQL_EPSG) as {1}_CNT from ({2}) {1}_QRY group by SQL_EPSG;", colName, colName, SQL);
         DataTable tbl = new DataTable();
         DbRef.DbCnn.FillTable(epsg_SQL, -1, tbl);
         wkidList = (from DataRow row in tbl.AsEnumerable()

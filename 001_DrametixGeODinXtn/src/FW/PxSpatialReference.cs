@@ -25,7 +25,7 @@ namespace Drametix.GeODinXtn.FW
                 {
                     _SR = value;
                     if(this.HasSR)
-                        this.CS.Update(this.SR.Wkid, this.SR.Name, this.SR.Wkt);
+                        this.CS.Update(this.SR.Wkid, this.SR.Wkt, this.SR.Name);
                     else
                         this.CS.Update();
                     // Without a spatial reference the values are Wkid 0, empty Wkt and
