@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Drametix.GeODinXtn;
 using Drametix.GeODinXtn.FW;
 using Xunit;
@@ -55,6 +56,34 @@ namespace Drametix.GeODinXtn.Tests
       string dir = Path.Combine(Path.GetTempPath(), "gxtn-tests", Guid.NewGuid().ToString("N"));
       Directory.CreateDirectory(dir);
       return Path.Combine(dir, name);
+    }
+
+    /// <summary>
+    /// A copy of the fixture configuration with the given text replacements, in a new folder.
+    /// </summary>
+    public static string Config(params string[] replacements)
+    {
+      string dir = Path.GetDirectoryName(TempPath("geodin.ini"));
+      foreach (string file in Directory.GetFiles(Fixture("config")))
+      {
+        string text = File.ReadAllText(file);
+        for (int i = 0; i + 1 < replacements.Length; i += 2)
+        {
+          text = text.Replace(replacements[i], replacements[i + 1]);
+        }
+        File.WriteAllText(Path.Combine(dir, Path.GetFileName(file)), text);
+      }
+      return Path.Combine(dir, "geodin.ini");
+    }
+
+    /// <summary>
+    /// A database of the configuration, as the package's database list makes it.
+    /// </summary>
+    public static GoDataBase DataBase(string name, string conf = null)
+    {
+      Bind();
+      GAppConfig.Instance.UpdateConfig(conf ?? Fixture("config", "geodin.ini"));
+      return new GoDataBase(GAppConfig.Instance.DataBases.Single(db => db.Name == name));
     }
 
     /// <summary>
