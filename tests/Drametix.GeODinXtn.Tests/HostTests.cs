@@ -73,6 +73,41 @@ namespace Drametix.GeODinXtn.Tests
     }
 
     [Fact]
+    public void ExplorerShowsTheGroupsWithTheirPackageDatabases()
+    {
+      string pkgPath = TestHost.CreatePackage(TestHost.Fixture("config", "geodin.ini"));
+      GXtn.Data.Open(pkgPath, "0a1b2c3d-0000-4000-8000-0000000000cc", "");
+
+      GoExplorerViewModel.Refresh();
+
+      var pane = (GoExplorerViewModel)FrameworkApplication.DockPaneManager.Find(GoExplorerViewModel.DockPaneID);
+      Assert.Equal(GXtn.Data.DataBaseGroups.Select(grp => grp.Name), pane.Nodes.Select(node => node.Text));
+      GoNode servers = pane.Nodes.First();
+      GoDataBase pg = GXtn.Data.DataBases.Single(db => db.Name == "GxTestPG");
+      Assert.Same(pg.Node, servers.Children.Single());
+      Assert.Null(GXtn.Data.DataBases.Single(db => db.Name == "GxTestMySQL").Node);
+    }
+
+    [Fact]
+    public void QueryBuilderWritesTheEditedSqlIntoTheQueryAndSavesIt()
+    {
+      string pkgPath = TestHost.CreatePackage(TestHost.Fixture("config", "geodin.ini"));
+      GXtn.Data.Open(pkgPath, "0a1b2c3d-0000-4000-8000-0000000000dd", "");
+      GoDataBase db = GXtn.Data.DataBases.Single(d => d.Name == "GxTestPG");
+      var qry = new GoQuery(db, "P01", enumResxImgCode.GxQryXTN, "Edited") { QNo = 1, Wkid = 25832, SQL = "SELECT 1 AS X" };
+      var builder = new GoQryBuilderVM(new GoNodeQry(qry));
+      Assert.Equal("SELECT 1 AS X", builder.SQL);
+
+      builder.SQL = "SELECT 2 AS X";
+      builder.Update();
+
+      Assert.Equal("SELECT 2 AS X", qry.SQL);
+      var defs = new GoDataBase.GoQryDefs(db);
+      GXtn.Data.Load_Query(db.DbUID, defs, new GoDataBase.GoQryTbls(db));
+      Assert.Equal("SELECT 2 AS X", defs.Single().SQL);
+    }
+
+    [Fact]
     public void SpatialReferenceFollowsItsChange()
     {
       var sr = (PxSpatialReference)new PxADF().Create_SpatialReference();
