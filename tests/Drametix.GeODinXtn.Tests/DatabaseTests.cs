@@ -20,13 +20,15 @@ namespace Drametix.GeODinXtn.Tests
       TestHost.Bind();
     }
 
-    [Fact]
-    public void UpdateConfigReadsGroupsSystemAndUserDatabases()
+    /// <summary>
+    /// Reads the configuration while the registry holds one user database (Mono keeps HKCU in a
+    /// file; the key is removed again).
+    /// </summary>
+    private static void UpdateConfigWithUserDatabase(string conf, string cnnType, string cnn)
     {
-      string conf = TestHost.Fixture("config", "geodin.ini");
       using (RegistryKey key = Registry.CurrentUser.CreateSubKey(UserKey))
       {
-        key.SetValue("FireDACConnection", "DriverID=PG;Server=localhost;Database=geodin_test;User_Name=gxtest;Password=x");
+        key.SetValue(cnnType, cnn);
       }
       try
       {
@@ -36,6 +38,13 @@ namespace Drametix.GeODinXtn.Tests
       {
         Registry.CurrentUser.DeleteSubKeyTree(UserKey);
       }
+    }
+
+    [Fact]
+    public void UpdateConfigReadsGroupsSystemAndUserDatabases()
+    {
+      string conf = TestHost.Fixture("config", "geodin.ini");
+      UpdateConfigWithUserDatabase(conf, "FireDACConnection", "DriverID=PG;Server=localhost;Database=geodin_test;User_Name=gxtest;Password=x");
       GAppConfig config = GAppConfig.Instance;
 
       Assert.Equal(new[] { "GxTest Servers", "GxTest Archive", config.XtnDBGroupHidden, config.XtnDBGroupPackage },
@@ -63,18 +72,7 @@ namespace Drametix.GeODinXtn.Tests
     public void MissingSectionsAndUserDatabasesSwitchedOffAreHonoured()
     {
       string conf = TestHost.Config("UserADODataBases=1", "UserADODataBases=0", "[SystemDataBases]", "[Other]", "XtnShowDBGroupPackage=1", "XtnShowDBGroupPackage=0");
-      using (RegistryKey key = Registry.CurrentUser.CreateSubKey(UserKey))
-      {
-        key.SetValue("ADOConnection", "Provider=SQLOLEDB.1;Data Source=srv;Initial Catalog=x");
-      }
-      try
-      {
-        GAppConfig.Instance.UpdateConfig(conf);
-      }
-      finally
-      {
-        Registry.CurrentUser.DeleteSubKeyTree(UserKey);
-      }
+      UpdateConfigWithUserDatabase(conf, "ADOConnection", "Provider=SQLOLEDB.1;Data Source=srv;Initial Catalog=x");
 
       Assert.False(GAppConfig.Instance.Database_UserADODataBases);
       Assert.Empty(GAppConfig.Instance.DataBases);
