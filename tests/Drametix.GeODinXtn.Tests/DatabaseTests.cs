@@ -1,10 +1,7 @@
 using System;
-using System.Collections.Generic;
-using System.Data;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Drametix.GeODinXtn.Common;
 using Drametix.GeODinXtn.FW;
 using Microsoft.Win32;
 using Xunit;
