@@ -159,8 +159,8 @@ namespace Drametix.GeODinXtn
     public string Load_ADCDATA()
     {
       string query = "SELECT LINK.PRJ_ID, DATA.* " +
-              string.Format("FROM ({0} DATA)", Tbl.ADC_ADCDATA) +
-              string.Format("LEFT JOIN ({0} LINK) ON DATA.ADC_ID = LINK.ADC_ID", Tbl.ADC_ADCLINK);
+              string.Format("FROM {0} DATA ", Tbl.ADC_ADCDATA) +
+              string.Format("LEFT JOIN {0} LINK ON DATA.ADC_ID = LINK.ADC_ID", Tbl.ADC_ADCLINK);
 
       return query;
     }
@@ -202,7 +202,7 @@ namespace Drametix.GeODinXtn
       {
         query = string.Format("SELECT LOC.*, TAB.*, {0}", SQLS_EXTRA) +
           string.Format("FROM ({0}) LOC ", request1) +
-          string.Format("INNER JOIN ({0} TAB) ON LOC.PRJ_ID = TAB.PRJ_ID AND LOC.LOCID = TAB.LOCID ", request2);
+          string.Format("INNER JOIN {0} TAB ON LOC.PRJ_ID = TAB.PRJ_ID AND LOC.LOCID = TAB.LOCID ", request2);
       }
 
       return query;
@@ -271,9 +271,9 @@ namespace Drametix.GeODinXtn
         request1 = string.Format("{0} WHERE (PRJ_ID = '{1}')", request1, SqlValue(prjID));
       }
 
-      string query = string.Format("SELECT LOC.*, LYR.*, RES.RES_NAME, RES.RES_EXPRTAB.*, {0}", sqlsXtra) +
+      string query = string.Format("SELECT LOC.*, GLQ.*, RES.RES_NAME, RES.RES_EXPRTAB, {0}", sqlsXtra) +
               string.Format("FROM (({0}) GLQ  LEFT JOIN {1} RES ON (GLQ.GLQ_ID = RES.GLQ_ID AND GLQ.RES_ID = RES.RES_ID))", request2, request3) +
-              string.Format("LEFT JOIN ({0}) LOC (ON GLQ.PRJ_ID = LOC.PRJ_ID AND GLQ.LOCID = LOC.LOCID)", request1);
+              string.Format("LEFT JOIN ({0}) LOC ON (GLQ.PRJ_ID = LOC.PRJ_ID AND GLQ.LOCID = LOC.LOCID)", request1);
       return query;
     }
     #endregion GLOBALMapper Select

@@ -50,10 +50,12 @@ namespace Drametix.GeODinXtn.Tests
       }
     }
 
-    [Fact]
-    public void CatalogueItemsOfAProject()
+    [Theory]
+    [InlineData("GxTestPG")]
+    [InlineData("GxTestMySQL")]
+    public void CatalogueItemsOfAProject(string name)
     {
-      GoDataBase db = TestHost.DataBase("GxTestMySQL");
+      GoDataBase db = TestHost.DataBase(name);
       db.Open();
       try
       {
@@ -116,12 +118,18 @@ namespace Drametix.GeODinXtn.Tests
 
       IGoQuery created = GoQuery.Create(db, "P02");
       Assert.Equal(2, Count(created));
+
+      DataTable glq = new DataTable();
+      qrys.Single(qry => qry.ImgCode == enumResxImgCode.GxQryGLQ).FillTable(glq);
+      Assert.Equal(new[] { "QN-B1", "QN-B2" }, glq.AsEnumerable().Select(row => row.Field<string>("SHORTNAME")).OrderBy(n => n));
     }
 
-    [Fact]
-    public void ALocationTypeWithADetailTableJoinsIt()
+    [Theory]
+    [InlineData("GxTestPG")]
+    [InlineData("GxTestMySQL")]
+    public void ALocationTypeWithADetailTableJoinsIt(string name)
     {
-      GoDataBase db = PackageDataBase("GxTestMySQL");
+      GoDataBase db = PackageDataBase(name);
 
       DataTable table = new DataTable();
       db.Queries.OfType<GoQuery>().Single(qry => qry.PrjID == "P01" && qry.Name == "Borehole").FillTable(table);
