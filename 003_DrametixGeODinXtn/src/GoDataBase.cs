@@ -785,6 +785,7 @@ namespace Drametix.GeODinXtn {
             // Loads the package-stored queries and tables into PL_QRYDEFS and PL_QRYTBLS after the
             // database tables are in place.
             GXtn.Data.Load_Query(PkgID, PL_QRYDEFS, PL_QRYTBLS);
+            Queries.Remake();
         }
         void _Unload() {
             GT_ADCDATA = null;

@@ -102,6 +102,19 @@ namespace Drametix.GeODinXtn.Tests
     }
 
     [Fact]
+    public void ALayerComesFromADatabaseOpenedBefore()
+    {
+      GoDataBase db = GXtn.Data.DataBases.Single(d => d.Name == "GxTestMySQL");
+      db.Save();
+      db.Open();
+      GoQuery qry = db.Queries.OfType<GoQuery>().Single(q => q.PrjID == "P01" && q.ImgCode == enumResxImgCode.GxTypALL);
+
+      Factory.CreatePluginLayer(GXtn.Data.DSConnectionPath(db), qry.UID, "opened");
+
+      Assert.Equal(4, Points(Layer("opened")).Count);
+    }
+
+    [Fact]
     public void RefreshShowsAChangedRow()
     {
       Factory.CreatePluginLayer(CnnPath, Qry.UID, "refreshed");
