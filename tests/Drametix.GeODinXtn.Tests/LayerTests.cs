@@ -102,6 +102,18 @@ namespace Drametix.GeODinXtn.Tests
     }
 
     [Fact]
+    public void OnlyRowsInTheTablesEpsgGetAPoint()
+    {
+      GoQuery p02 = Db.Queries.OfType<GoQuery>().Single(qry => qry.PrjID == "P02" && qry.ImgCode == enumResxImgCode.GxTypALL);
+      Factory.CreatePluginLayer(CnnPath, p02.UID, "Harbour");
+
+      List<MapPoint> points = Points(Layer("Harbour"));
+
+      Assert.Equal(2, points.Count);
+      Assert.Equal(p02.Wkid == 31467 ? 3566950.0 : 566900.0, points.Single(pt => pt != null).X);
+    }
+
+    [Fact]
     public void ALayerComesFromADatabaseOpenedBefore()
     {
       GoDataBase db = GXtn.Data.DataBases.Single(d => d.Name == "GxTestMySQL");

@@ -173,6 +173,7 @@ namespace Drametix.GeODinXtn.AGP
     private MapPoint ToPoint(DataRow row)
     {
       if (row.IsNull(Info.Column_X1) || row.IsNull(Info.Column_Y1)) { return null; }
+      if (SR != null && Rows.Columns.Contains(Info.Column_EPSG) && !row.IsNull(Info.Column_EPSG) && Convert.ToInt32(row[Info.Column_EPSG]) != Info.CoordSystem.Wkid) { return null; }
 
       double x = Convert.ToDouble(row[Info.Column_X1]);
       double y = Convert.ToDouble(row[Info.Column_Y1]);
