@@ -21,8 +21,6 @@ namespace Drametix.GeODinXtn
     /// </summary>
     public static void Initialize(IGXtn xtn)
     {
-      if (xtn == null) { throw new ArgumentNullException("xtn"); }
-
       _Xtn = xtn;
       GXtnData.Instance.Initialize(xtn.DataProvider());
     }
@@ -39,6 +37,8 @@ namespace Drametix.GeODinXtn
     public static FW.IGXtnState State { get { return _Xtn.State(); } }
 
     public static UI.IGxDialog Dialog { get { return _Xtn.Dialog(); } }
+
+    public static FW.IGxLayerFactory LayerFactory { get { return _Xtn.LayerFactory; } }
 
     public static string AppDesc { get { return _Xtn.AppDesc(); } }
 
@@ -98,6 +98,14 @@ namespace Drametix.GeODinXtn
     private DM.GxPkgSettings _PkgSettings = DM.GxPkgSettings.Empty;
 
     /// <summary>
+    /// The settings of the open package; none while no package is open.
+    /// </summary>
+    private DM.GxPkgSettings PkgSettings
+    {
+      get { return GXtn.Data.IsOpened ? _PkgSettings : DM.GxPkgSettings.Empty; }
+    }
+
+    /// <summary>
     /// Header of the current document, set by the host when a document is read or created.
     /// </summary>
     public DM.GxDocSettings DocSettings { get; set; } = new DM.GxDocSettings();
@@ -105,14 +113,14 @@ namespace Drametix.GeODinXtn
     public string DocGUID { get { return DocSettings.DocGUID; } }
     public string DocPath { get { return DocSettings.DocPath; } }
 
-    public string PkgPath { get { return _PkgSettings.PkgPath; } }
-    public string PkgData { get { return _PkgSettings.PkgData; } }
-    public string PkgConf { get { return _PkgSettings.PkgConf; } }
+    public string PkgPath { get { return PkgSettings.PkgPath; } }
+    public string PkgData { get { return PkgSettings.PkgData; } }
+    public string PkgConf { get { return PkgSettings.PkgConf; } }
 
     /// <summary>
-    /// True while the settings of an opened package are held.
+    /// True while a package is open.
     /// </summary>
-    public bool HasPkgSettings { get { return !string.IsNullOrEmpty(_PkgSettings.PkgPath); } }
+    public bool HasPkgSettings { get { return !string.IsNullOrEmpty(PkgSettings.PkgPath); } }
 
     public void PkgSettings_Update(DM.GxPkgSettings pkgSettings)
     {

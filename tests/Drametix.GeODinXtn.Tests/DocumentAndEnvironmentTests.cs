@@ -42,24 +42,26 @@ namespace Drametix.GeODinXtn.Tests
     [Fact]
     public void UpdateOnWriteRebuildsTheHeaderFromTheOpenPackage()
     {
-      TestHost.Bind();
+      string conf = TestHost.Fixture("config", "geodin.ini");
+      string pkgPath = TestHost.CreatePackage(conf);
       var header = new GxDocSettings();
       header.SetItem("DropPath", "/old/drop.gdb");
       header.DocPath = "/maps/a.aprx";
       header.SavingDocPath = "/maps/a.aprx";
-      GXtn.Settings.PkgSettings_Update(new GxPkgSettings() { PkgPath = "/data/pkg.gdb", PkgConf = "/data/geodin.ini" });
+      GXtn.Data.Open(pkgPath, header.DocGUID, header.DocPath);
       try
       {
         header.Update_OnWrite();
       }
       finally
       {
-        GXtn.Settings.PkgSettings_Update(GxPkgSettings.Empty);
+        GXtn.Data.Close();
       }
 
       Assert.False(header.Items.ContainsKey("DropPath"));
-      Assert.Equal("/data/pkg.gdb", header.Items["PkgPath"]);
-      Assert.Equal("/data/pkg.gdb", header.Items["PkgData"]);
+      Assert.Equal(pkgPath, header.Items["PkgPath"]);
+      Assert.Equal(pkgPath, header.Items["PkgData"]);
+      Assert.Equal(conf, header.Items["PkgConf"]);
       Assert.Equal("/maps/a.aprx", header.Items["LastPath"]);
       Assert.Equal(header.DocGUID, header.Items["LastGUID"]);
       Assert.Equal("GeODin ArcPro Extension test", header.Items["LastProg"]);

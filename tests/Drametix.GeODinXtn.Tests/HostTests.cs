@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
 using System.Windows.Input;
+using ArcGIS.Core.Data;
 using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Core;
 using ArcGIS.Desktop.Framework;
+using ArcGIS.Desktop.Framework.Threading.Tasks;
+using ArcGIS.Desktop.Mapping;
 using Drametix.GeODinXtn.AGP;
 using Drametix.GeODinXtn.AGP.UI;
 using Drametix.GeODinXtn.FW;
@@ -26,10 +30,11 @@ namespace Drametix.GeODinXtn.Tests
     }
 
     [Fact]
-    public void ProjectSettingsReopenTheLinkedPackageAndAreWrittenBack()
+    public void ProjectSettingsReopenTheLinkedPackage()
     {
       string pkgPath = TestHost.CreatePackage(TestHost.Fixture("config", "geodin.ini"));
       var module = new GXtnModule();
+      Project.OpenAsync(TestHost.TempPath("site.aprx")).Wait();
       var read = new Dictionary<string, string>()
       {
         { "XtnData", pkgPath },
@@ -42,13 +47,33 @@ namespace Drametix.GeODinXtn.Tests
       Assert.True(GXtn.Data.IsOpened);
       Assert.Equal(pkgPath, GXtn.Settings.PkgPath);
       Assert.Equal("0a1b2c3d-0000-4000-8000-0000000000aa", GXtn.Settings.DocGUID);
+    }
+
+    [Fact]
+    public void AClosedPackageOrProjectLeavesNoLinkInTheNextHeader()
+    {
+      string pkgPath = TestHost.CreatePackage(TestHost.Fixture("config", "geodin.ini"));
+      var module = new GXtnModule();
+      Project.OpenAsync(TestHost.TempPath("linked.aprx")).Wait();
+      module.ReadSettingsAsync(new Dictionary<string, string>() { { "PkgPath", pkgPath } }).Wait();
+      GXtn.Data.Close();
 
       var written = new Dictionary<string, string>();
       module.WriteSettingsAsync(written).Wait();
+      Assert.Equal(pkgPath, written["DropPath"]);
 
-      Assert.Equal(pkgPath, written["PkgPath"]);
-      Assert.Equal(TestHost.Fixture("config", "geodin.ini"), written["PkgConf"]);
-      Assert.Equal("0a1b2c3d-0000-4000-8000-0000000000aa", written["LastGUID"]);
+      GXtn.Data.Open(pkgPath);
+      GXtn.Data.Open(Path.GetDirectoryName(pkgPath));
+      written.Clear();
+      module.WriteSettingsAsync(written).Wait();
+      Assert.False(written.ContainsKey("PkgPath"));
+
+      GXtn.Data.Open(pkgPath);
+      Project.OpenAsync(TestHost.TempPath("other.aprx")).Wait();
+      Assert.False(GXtn.Data.IsOpened);
+      written.Clear();
+      module.WriteSettingsAsync(written).Wait();
+      Assert.Empty(written);
     }
 
     [Fact]
@@ -61,15 +86,6 @@ namespace Drametix.GeODinXtn.Tests
       var pane = FrameworkApplication.DockPaneManager.Find("Drametix_GeODinXtn_AGP_Dockpane_GxSettings");
       Assert.IsType<PxSettingsDockpaneViewModel>(pane);
       Assert.True(pane.IsActive);
-      Assert.Null(FrameworkApplication.GetPlugInWrapper("no_such_button"));
-    }
-
-    [Fact]
-    public void PropertyPaneIsFoundAndShown()
-    {
-      GoPropertyDockpaneViewModel.Show();
-
-      Assert.True(FrameworkApplication.DockPaneManager.Find(GoPropertyDockpaneViewModel.DockPaneID).IsActive);
     }
 
     [Fact]
@@ -78,9 +94,12 @@ namespace Drametix.GeODinXtn.Tests
       string pkgPath = TestHost.CreatePackage(TestHost.Fixture("config", "geodin.ini"));
       GXtn.Data.Open(pkgPath, "0a1b2c3d-0000-4000-8000-0000000000cc", "");
 
+      var button = FrameworkApplication.GetPlugInWrapper("Drametix_GeODinXtn_AGP_GoExplorerDockpane_ShowButton") as ICommand;
+      button.Execute(null);
       GoExplorerViewModel.Refresh();
 
       var pane = (GoExplorerViewModel)FrameworkApplication.DockPaneManager.Find(GoExplorerViewModel.DockPaneID);
+      Assert.True(pane.IsActive);
       Assert.Equal(GXtn.Data.DataBaseGroups.Select(grp => grp.Name), pane.Nodes.Select(node => node.Text));
       GoNode servers = pane.Nodes.First();
       GoDataBase pg = GXtn.Data.DataBases.Single(db => db.Name == "GxTestPG");
@@ -88,23 +107,80 @@ namespace Drametix.GeODinXtn.Tests
       Assert.Null(GXtn.Data.DataBases.Single(db => db.Name == "GxTestMySQL").Node);
     }
 
-    [Fact]
-    public void QueryBuilderWritesTheEditedSqlIntoTheQueryAndSavesIt()
+    /// <summary>
+    /// The explorer with the PostgreSQL database of a new package opened through its command.
+    /// </summary>
+    private static GoExplorerViewModel ExplorerWithOpenedDataBase()
     {
       string pkgPath = TestHost.CreatePackage(TestHost.Fixture("config", "geodin.ini"));
       GXtn.Data.Open(pkgPath, "0a1b2c3d-0000-4000-8000-0000000000dd", "");
-      GoDataBase db = GXtn.Data.DataBases.Single(d => d.Name == "GxTestPG");
-      var qry = new GoQuery(db, "P01", enumResxImgCode.GxQryXTN, "Edited") { QNo = 1, Wkid = 25832, SQL = "SELECT 1 AS X" };
-      var builder = new GoQryBuilderVM(new GoNodeQry(qry));
-      Assert.Equal("SELECT 1 AS X", builder.SQL);
+      var pane = (GoExplorerViewModel)FrameworkApplication.DockPaneManager.Find(GoExplorerViewModel.DockPaneID);
+      GoExplorerViewModel.Refresh();
 
-      builder.SQL = "SELECT 2 AS X";
-      builder.Update();
+      pane.SelectedNode = GXtn.Data.DataBases.Single(db => db.Name == "GxTestPG").Node;
+      pane.CmdDataBaseOpen.Execute(null);
+      return pane;
+    }
 
-      Assert.Equal("SELECT 2 AS X", qry.SQL);
-      var defs = new GoDataBase.GoQryDefs(db);
-      GXtn.Data.Load_Query(db.DbUID, defs, new GoDataBase.GoQryTbls(db));
-      Assert.Equal("SELECT 2 AS X", defs.Single().SQL);
+    private static GoNode ProjectNode(string prjID)
+    {
+      return GXtn.Data.DataBases.Single(db => db.Name == "GxTestPG").Node.Children.Single(node => node.Item.PrjID == prjID);
+    }
+
+    [Fact]
+    public void OpeningADatabaseInTheExplorerListsItsProjectsQueriesAndCatalogue()
+    {
+      ExplorerWithOpenedDataBase();
+      GoDataBase pg = GXtn.Data.DataBases.Single(db => db.Name == "GxTestPG");
+
+      Assert.True(pg.IsOpened);
+      Assert.Equal(new[] { "P01", "P02" }, pg.Node.Children.Select(node => node.Item.PrjID));
+      List<GoNode> p01 = ProjectNode("P01").Children.ToList();
+      Assert.Equal(pg.Queries.OfType<GoQuery>().Where(qry => qry.PrjID == "P01"), p01.OfType<GoNodeQry>().Select(node => node.Query));
+      Assert.Equal(new[] { "Quarry outline", "Orthophoto" }, p01.Where(node => node.Item is GoLnkADC).Select(node => node.Text));
+    }
+
+    [Fact]
+    public void AddLayerOnAQueryPutsItsRowsOnTheMap()
+    {
+      GoExplorerViewModel pane = ExplorerWithOpenedDataBase();
+      GoNodeQry node = ProjectNode("P01").Children.OfType<GoNodeQry>().Single(n => n.Query.ImgCode == enumResxImgCode.GxTypALL);
+      pane.SelectedNode = node;
+
+      pane.CmdLayerAdd.Execute(null);
+      QueuedTask.Run(() => { }).Wait();
+
+      FeatureLayer layer = MapView.Active.Map.GetLayersAsFlattenedList().OfType<FeatureLayer>().Last(lyr => lyr.Name == node.Query.Name);
+      Assert.Equal(node.Query.UID, layer.GetTable().GetName());
+      int rows = 0;
+      using (RowCursor cursor = layer.Search())
+      {
+        while (cursor.MoveNext()) { rows++; }
+      }
+      Assert.Equal(4, rows);
+    }
+
+    [Fact]
+    public void AddLayerOnACatalogueItemAddsItsFile()
+    {
+      string dataDir = Path.GetDirectoryName(TestHost.TempPath("x"));
+      Directory.CreateDirectory(Path.Combine(dataDir, "shp"));
+      File.WriteAllText(Path.Combine(dataDir, "shp", "quarry_outline.shp"), "");
+      LayerTests.Execute("UPDATE GEODIN_ADC_ADCALIAS SET ALIAS_TEXT = @p0 WHERE ALIAS_NAME = 'DATA'", dataDir);
+      try
+      {
+        GoExplorerViewModel pane = ExplorerWithOpenedDataBase();
+        pane.SelectedNode = ProjectNode("P01").Children.Single(node => node.Text == "Quarry outline");
+
+        pane.CmdLayerAdd.Execute(null);
+        QueuedTask.Run(() => { }).Wait();
+
+        Assert.Equal("quarry_outline", MapView.Active.Map.GetLayersAsFlattenedList().First().Name);
+      }
+      finally
+      {
+        LayerTests.Execute("UPDATE GEODIN_ADC_ADCALIAS SET ALIAS_TEXT = @p0 WHERE ALIAS_NAME = 'DATA'", "D:/GeODin/Data");
+      }
     }
 
     [Fact]

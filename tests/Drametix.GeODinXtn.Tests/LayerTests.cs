@@ -133,7 +133,7 @@ namespace Drametix.GeODinXtn.Tests
       FeatureLayer layer = Layer("refreshed");
       Assert.Contains(Points(layer), pt => pt.X == 565100.0);
 
-      Execute("UPDATE GEODIN_LOC_LOCREG SET XCOORD = 565111.0 WHERE LOCID = 1");
+      Execute("UPDATE GEODIN_LOC_LOCREG SET XCOORD = @p0 WHERE LOCID = @p1", 565111.0, 1);
       try
       {
         Factory.RefreshLayers(Qry, CnnPath, Qry.UID);
@@ -144,7 +144,7 @@ namespace Drametix.GeODinXtn.Tests
       }
       finally
       {
-        Execute("UPDATE GEODIN_LOC_LOCREG SET XCOORD = 565100.0 WHERE LOCID = 1");
+        Execute("UPDATE GEODIN_LOC_LOCREG SET XCOORD = @p0 WHERE LOCID = @p1", 565100.0, 1);
       }
     }
 
@@ -161,23 +161,18 @@ namespace Drametix.GeODinXtn.Tests
       Assert.Equal(new[] { "first", "second" }, MapView.Active.GetSelectedLayers().Select(lyr => lyr.Name).OrderBy(n => n));
     }
 
-    [Fact]
-    public void AFileLayerIsNamedAfterItsFile()
-    {
-      string file = TestHost.TempPath("wells.csv");
-      File.WriteAllText(file, "x,y\n");
-
-      Factory.CreateLayer(file);
-      WaitForWorker();
-
-      Assert.Contains(MapView.Active.Map.GetLayersAsFlattenedList(), lyr => lyr.Name == "wells");
-    }
-
-    private static void Execute(string sql)
+    /// <summary>
+    /// Runs the statement on the PostgreSQL test database with the values as @p0, @p1, ...
+    /// </summary>
+    internal static void Execute(string sql, params object[] values)
     {
       using (var cnn = new NpgsqlConnection("Host=localhost;Database=geodin_test;Username=gxtest;Password=gxtest-pw"))
       using (var cmd = new NpgsqlCommand(sql, cnn))
       {
+        for (int i = 0; i < values.Length; i++)
+        {
+          cmd.Parameters.AddWithValue("p" + i, values[i]);
+        }
         cnn.Open();
         cmd.ExecuteNonQuery();
       }

@@ -1,7 +1,8 @@
 using System.Threading.Tasks;
 using ArcGIS.Desktop.Core;
-using ArcGIS.Desktop.Framework;
+using ArcGIS.Desktop.Core.Events;
 using ArcGIS.Desktop.Framework.Contracts;
+using Drametix.GeODinXtn.AGP.UI;
 using Drametix.GeODinXtn.DM;
 using Drametix.GeODinXtn.FW;
 
@@ -13,13 +14,19 @@ namespace Drametix.GeODinXtn.AGP
     /// </summary>
     internal class GXtnModule : Module
     {
-        internal const string ModuleID = "Drametix_GeODinXtn_AGP_Module";
-
-        private static GXtnModule _this = null;
-
-        public static GXtnModule Current
+        /// <summary>
+        /// The package closes with the project that linked it.
+        /// </summary>
+        public GXtnModule()
         {
-            get { return _this ?? (_this = (GXtnModule)FrameworkApplication.FindModule(ModuleID)); }
+            ProjectClosedEvent.Subscribe(OnProjectClosed);
+        }
+
+        private void OnProjectClosed(ProjectEventArgs args)
+        {
+            GXtn.Settings.DocSettings = new GxDocSettings();
+            GXtn.Data.Close();
+            GoExplorerViewModel.Refresh();
         }
 
         protected override bool Initialize()
@@ -50,6 +57,7 @@ namespace Drametix.GeODinXtn.AGP
             if (docSettings.HasPkgPath)
             {
                 GXtn.Data.Open(docSettings);
+                GoExplorerViewModel.Refresh();
             }
             return Task.FromResult(0);
         }

@@ -19,8 +19,6 @@ namespace Drametix.GeODinXtn.UI
       SQL = Query.SQL;
     }
 
-    public string Name { get { return Query.Name; } }
-
     public string SQL { get; set; }
 
     /// <summary>

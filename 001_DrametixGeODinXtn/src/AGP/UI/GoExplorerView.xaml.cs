@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 
 namespace Drametix.GeODinXtn.AGP.UI
@@ -7,6 +8,14 @@ namespace Drametix.GeODinXtn.AGP.UI
         public GoExplorerView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// The tree's selection is not bindable, so it is handed to the view model here.
+        /// </summary>
+        private void OnSelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            ((GoExplorerViewModel)DataContext).SelectedNode = e.NewValue as GoNode;
         }
     }
 }

@@ -3,23 +3,33 @@ using ArcGIS.Desktop.Framework.Contracts;
 
 namespace Drametix.GeODinXtn.AGP.UI
 {
-  /// <summary>
-  /// Property pane of the add-in.
-  /// </summary>
-  internal class GoPropertyDockpaneViewModel : DockPane
-  {
-    internal const string DockPaneID = "Drametix_GeODinXtn_AGP_Dockpane_GoProperty";
-
-    protected GoPropertyDockpaneViewModel()
+    /// <summary>
+    /// Property pane of the add-in: the item selected in the explorer.
+    /// </summary>
+    internal class GoPropertyDockpaneViewModel : DockPane
     {
-    }
+        internal const string DockPaneID = "Drametix_GeODinXtn_AGP_Dockpane_GoProperty";
 
-    internal static void Show()
-    {
-      var pane = FrameworkApplication.DockPaneManager.Find(DockPaneID);
-      if (pane == null)
-        return;
-      pane.Activate();
+        private GoItem _Item;
+
+        protected GoPropertyDockpaneViewModel()
+        {
+        }
+
+        public GoItem Item
+        {
+            get { return _Item; }
+            private set { SetProperty(ref _Item, value, () => Item); }
+        }
+
+        internal static void Show()
+        {
+            var pane = FrameworkApplication.DockPaneManager.Find(DockPaneID) as GoPropertyDockpaneViewModel;
+            if (pane == null)
+                return;
+            var explorer = FrameworkApplication.DockPaneManager.Find(GoExplorerViewModel.DockPaneID) as GoExplorerViewModel;
+            pane.Item = explorer == null ? null : explorer.SelectedItem;
+            pane.Activate();
+        }
     }
-  }
 }

@@ -142,11 +142,6 @@ namespace ArcGIS.Core.Data.PluginDatastore
     public abstract PluginTableTemplate OpenTable(string name);
 
     public abstract IReadOnlyList<string> GetTableNames();
-
-    public virtual bool IsQueryLanguageSupported()
-    {
-      return false;
-    }
   }
 
   /// <summary>What an add-in's plugin table provides.</summary>
@@ -191,13 +186,10 @@ namespace ArcGIS.Core.Data.PluginDatastore
     public PluginField(string name, string aliasName, FieldType fieldType)
     {
       Name = name;
-      AliasName = aliasName;
       FieldType = fieldType;
     }
 
     public string Name { get; private set; }
-
-    public string AliasName { get; private set; }
 
     public FieldType FieldType { get; private set; }
   }

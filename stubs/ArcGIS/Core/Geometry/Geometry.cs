@@ -81,12 +81,11 @@ namespace ArcGIS.Core.Geometry
   /// <summary>A point.</summary>
   public class MapPoint
   {
-    internal MapPoint(double x, double y, double z, bool hasZ, SpatialReference spatialReference)
+    internal MapPoint(double x, double y, double z, SpatialReference spatialReference)
     {
       X = x;
       Y = y;
       Z = z;
-      HasZ = hasZ;
       SpatialReference = spatialReference;
     }
 
@@ -97,8 +96,6 @@ namespace ArcGIS.Core.Geometry
     /// <summary>0 when the point has no Z.</summary>
     public double Z { get; private set; }
 
-    public bool HasZ { get; private set; }
-
     public SpatialReference SpatialReference { get; private set; }
   }
 
@@ -107,12 +104,12 @@ namespace ArcGIS.Core.Geometry
   {
     public static MapPoint CreateMapPoint(double x, double y, SpatialReference spatialReference)
     {
-      return new MapPoint(x, y, 0, false, spatialReference);
+      return new MapPoint(x, y, 0, spatialReference);
     }
 
     public static MapPoint CreateMapPoint(double x, double y, double z, SpatialReference spatialReference)
     {
-      return new MapPoint(x, y, z, true, spatialReference);
+      return new MapPoint(x, y, z, spatialReference);
     }
   }
 }

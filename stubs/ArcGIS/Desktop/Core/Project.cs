@@ -1,9 +1,12 @@
 // Stand-in for ArcGIS Pro (not the real API), written from the add-in's calls.
-// The current project: a home folder, a project file path and the items it lists (none are
-// added here).
+// The current project: the project file the host opened, its home folder and the items it
+// lists; opening another project closes the current one.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
+using ArcGIS.Desktop.Core.Events;
 
 namespace ArcGIS.Desktop.Core
 {
@@ -19,8 +22,36 @@ namespace ArcGIS.Desktop.Core
     public string Path { get; private set; }
   }
 
+  /// <summary>An item a project can list.</summary>
+  public interface IProjectItem
+  {
+  }
+
+  /// <summary>Makes items from paths.</summary>
+  public class ItemFactory
+  {
+    private static readonly ItemFactory _instance = new ItemFactory();
+
+    private ItemFactory()
+    {
+    }
+
+    public static ItemFactory Instance
+    {
+      get { return _instance; }
+    }
+
+    /// <summary>A geodatabase item for a .gdb folder, else a plain item.</summary>
+    public Item Create(string path)
+    {
+      if (string.Equals(Path.GetExtension(path.TrimEnd('/', '\\')), ".gdb", StringComparison.OrdinalIgnoreCase))
+        return new GDBProjectItem(Path.GetFileName(path.TrimEnd('/', '\\')), path, path);
+      return new Item(path);
+    }
+  }
+
   /// <summary>A geodatabase listed in the project.</summary>
-  public class GDBProjectItem : Item
+  public class GDBProjectItem : Item, IProjectItem
   {
     internal GDBProjectItem(string name, string path, string physicalPath) : base(path)
     {
@@ -43,39 +74,102 @@ namespace ArcGIS.Desktop.Core
 
     private readonly List<Item> _items = new List<Item>();
 
-    private Project(string homeFolderPath)
+    private Project(string path)
     {
-      HomeFolderPath = homeFolderPath;
+      URI = path;
+      HomeFolderPath = Path.GetDirectoryName(path);
     }
 
-    /// <summary>The open project; made on first read with the current directory as its home folder.</summary>
+    /// <summary>The open project; null until the host has opened one.</summary>
     public static Project Current
     {
       get
       {
         lock (_lock)
-        {
-          if (_current == null)
-            _current = new Project(Directory.GetCurrentDirectory());
           return _current;
-        }
       }
     }
 
-    /// <summary>The project's home folder.</summary>
+    /// <summary>
+    /// The host's side: closes the current project (ProjectClosedEvent) and opens the project
+    /// file at the path (no file is read or written).
+    /// </summary>
+    public static Task<Project> OpenAsync(string path)
+    {
+      Project closed;
+      lock (_lock)
+      {
+        closed = _current;
+        _current = new Project(path);
+      }
+      if (closed != null)
+        ProjectClosedEvent.Publish(new ProjectEventArgs(closed));
+      return Task.FromResult(Current);
+    }
+
+    /// <summary>The project's home folder: the folder of its project file.</summary>
     public string HomeFolderPath { get; private set; }
 
-    /// <summary>The project file's path: Untitled.aprx in the home folder (no file is written).</summary>
-    public string URI
-    {
-      get { return Path.Combine(HomeFolderPath, "Untitled.aprx"); }
-    }
+    /// <summary>The project file's path.</summary>
+    public string URI { get; private set; }
 
     /// <summary>The project's items of this kind.</summary>
     public IEnumerable<T> GetItems<T>() where T : Item
     {
       lock (_lock)
         return _items.OfType<T>().ToList();
+    }
+
+    /// <summary>Lists the item in the project; false when it is listed already.</summary>
+    public bool AddItem(IProjectItem item)
+    {
+      lock (_lock)
+      {
+        Item added = (Item)item;
+        if (_items.Any(known => string.Equals(known.Path, added.Path, StringComparison.OrdinalIgnoreCase)))
+          return false;
+        _items.Add(added);
+        return true;
+      }
+    }
+  }
+}
+
+namespace ArcGIS.Desktop.Core.Events
+{
+  /// <summary>Tells of a project.</summary>
+  public class ProjectEventArgs : EventArgs
+  {
+    internal ProjectEventArgs(Project project)
+    {
+      Project = project;
+    }
+
+    public Project Project { get; private set; }
+  }
+
+  /// <summary>Raised after a project has closed.</summary>
+  public static class ProjectClosedEvent
+  {
+    private static readonly object _lock = new object();
+    private static readonly List<Action<ProjectEventArgs>> _subscribers = new List<Action<ProjectEventArgs>>();
+
+    /// <summary>Calls the action each time a project has closed.</summary>
+    public static void Subscribe(Action<ProjectEventArgs> action, bool keepSubscriberAlive = false)
+    {
+      if (action == null)
+        throw new ArgumentNullException("action");
+      lock (_lock)
+        _subscribers.Add(action);
+    }
+
+    internal static void Publish(ProjectEventArgs args)
+    {
+      List<Action<ProjectEventArgs>> subscribers;
+      lock (_lock)
+        subscribers = _subscribers.ToList();
+      foreach (Action<ProjectEventArgs> action in subscribers)
+        action(args);
     }
   }
 }

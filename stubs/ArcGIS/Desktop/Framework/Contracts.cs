@@ -89,8 +89,6 @@ namespace ArcGIS.Desktop.Framework.Contracts
   /// <summary>An add-in's module.</summary>
   public abstract class Module : PropertyChangedBase
   {
-    private bool _initialized;
-
     /// <summary>Called once when the module is loaded; false refuses loading.</summary>
     protected virtual bool Initialize()
     {
@@ -100,12 +98,6 @@ namespace ArcGIS.Desktop.Framework.Contracts
     /// <summary>Called when the module is unloaded.</summary>
     protected virtual void Uninitialize()
     {
-    }
-
-    /// <summary>Whether the module may be unloaded now.</summary>
-    protected virtual bool CanUnload()
-    {
-      return true;
     }
 
     /// <summary>Called when a project with settings for this module is opened.</summary>
@@ -140,28 +132,12 @@ namespace ArcGIS.Desktop.Framework.Contracts
         throw new ArgumentNullException("settings");
       return OnWriteSettingsAsync(new ModuleSettingsWriter(settings));
     }
-
-    /// <summary>Runs Initialize once, as the host does after creating the module.</summary>
-    internal bool InitializeByHost()
-    {
-      if (_initialized)
-        return true;
-      _initialized = true;
-      return Initialize();
-    }
   }
 
   /// <summary>A dock pane's view model.</summary>
   public abstract class DockPane : PropertyChangedBase
   {
-    private bool _isVisible;
     private bool _isActive;
-
-    public bool IsVisible
-    {
-      get { return _isVisible; }
-      private set { SetProperty(ref _isVisible, value, () => IsVisible); }
-    }
 
     public bool IsActive
     {
@@ -172,7 +148,6 @@ namespace ArcGIS.Desktop.Framework.Contracts
     /// <summary>Shows the pane and makes it the active one.</summary>
     public void Activate(bool focus = false)
     {
-      IsVisible = true;
       IsActive = true;
     }
   }

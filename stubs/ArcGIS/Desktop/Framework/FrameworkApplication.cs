@@ -1,5 +1,5 @@
 // Stand-in for ArcGIS Pro (not the real API), written from the add-in's calls.
-// The application: its states, and the add-in's modules, dock panes and buttons as
+// The application: its states, and the add-in's dock panes and buttons as
 // registered in Config.daml, each created once.
 using System;
 using System.Collections.Generic;
@@ -65,26 +65,16 @@ namespace ArcGIS.Desktop.Framework
       }
     }
 
-    /// <summary>
-    /// The module registered under this id, created and initialized once (as the host loads
-    /// it); null for an unknown id.
-    /// </summary>
-    public static Module FindModule(string id)
-    {
-      return CreateOnce<Module>("insertModule", id, module => module.InitializeByHost());
-    }
-
     /// <summary>The dock pane registered under this id, created once; null for an unknown id.</summary>
     internal static DockPane FindDockPane(string id)
     {
       return CreateOnce<DockPane>("dockPane", id);
     }
 
-    private static T CreateOnce<T>(string elementName, string id, Action<T> afterCreate = null) where T : class
+    private static T CreateOnce<T>(string elementName, string id) where T : class
     {
       if (string.IsNullOrEmpty(id))
         return null;
-      T instance;
       lock (_lock)
       {
         string key = elementName + "|" + id;
@@ -106,15 +96,12 @@ namespace ArcGIS.Desktop.Framework
         {
           throw ex.InnerException ?? ex;
         }
-        instance = created as T;
+        T instance = created as T;
         if (instance == null)
           throw new InvalidCastException(string.Format("The class of {0} {1} is not a {2}.", elementName, id, typeof(T).Name));
         _created[key] = instance;
+        return instance;
       }
-      // Outside the lock, so the new object may itself look up other parts.
-      if (afterCreate != null)
-        afterCreate(instance);
-      return instance;
     }
   }
 
