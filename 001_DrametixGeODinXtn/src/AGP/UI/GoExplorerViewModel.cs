@@ -5,6 +5,7 @@ using System.Windows.Input;
 using ArcGIS.Desktop.Framework;
 using ArcGIS.Desktop.Framework.Contracts;
 using Drametix.GeODinXtn.FW;
+using Drametix.GeODinXtn.Properties;
 using log4net;
 
 namespace Drametix.GeODinXtn.AGP.UI
@@ -122,38 +123,38 @@ namespace Drametix.GeODinXtn.AGP.UI
 
         #region Commands on the selected node
 
-        public ICommand CmdDataBaseOpen { get { return Command(OpenDataBase, SelectedDataBase != null && !SelectedDataBase.IsOpened); } }
+        public ICommand CmdDataBaseOpen { get { return Command(Resources.cmd_GoDataBaseOpen_Text, OpenDataBase, SelectedDataBase != null && !SelectedDataBase.IsOpened); } }
 
-        public ICommand CmdDataBaseClose { get { return Command(CloseDataBase, SelectedDataBase != null && SelectedDataBase.IsOpened); } }
+        public ICommand CmdDataBaseClose { get { return Command(Resources.cmd_GoDataBaseClose_Text, CloseDataBase, SelectedDataBase != null && SelectedDataBase.IsOpened); } }
 
-        public ICommand CmdDataBaseRefresh { get { return Command(ReloadDataBase, SelectedDataBase != null && SelectedDataBase.IsOpened); } }
+        public ICommand CmdDataBaseRefresh { get { return Command(Resources.cmd_GoDataBaseRefresh_Text, ReloadDataBase, SelectedDataBase != null && SelectedDataBase.IsOpened); } }
 
-        public ICommand CmdDataBaseSave { get { return Command(() => SelectedDataBase.Save(), SelectedDataBase != null); } }
+        public ICommand CmdDataBaseSave { get { return Command(Resources.cmd_GoSave_ToolTip, () => SelectedDataBase.Save(), SelectedDataBase != null); } }
 
-        public ICommand CmdDataBaseRemove { get { return Command(RemoveDataBase, SelectedDataBase != null); } }
+        public ICommand CmdDataBaseRemove { get { return Command(Resources.cmd_GoDataBaseRemove_Text, RemoveDataBase, SelectedDataBase != null); } }
 
-        public ICommand CmdLayerAdd { get { return Command(AddLayer, (SelectedQuery != null && SelectedQuery.IsQrySQL) || SelectedADC != null); } }
+        public ICommand CmdLayerAdd { get { return Command(Resources.cmd_GoQueryLayerAdd_Text, AddLayer, (SelectedQuery != null && SelectedQuery.IsQrySQL) || SelectedADC != null); } }
 
-        public ICommand CmdQueryLayerRefresh { get { return Command(() => GXtn.LayerFactory.RefreshLayers(SelectedQuery, SelectedQuery.ConnectionPath, SelectedQuery.UID), SelectedQuery != null); } }
+        public ICommand CmdQueryLayerRefresh { get { return Command(Resources.cmd_GoQueryLayerRefresh_Text, () => GXtn.LayerFactory.RefreshLayers(SelectedQuery, SelectedQuery.ConnectionPath, SelectedQuery.UID), SelectedQuery != null); } }
 
-        public ICommand CmdQueryLayerSelect { get { return Command(() => GXtn.LayerFactory.SelectLayers(SelectedQuery.ConnectionPath, SelectedQuery.UID), SelectedQuery != null); } }
+        public ICommand CmdQueryLayerSelect { get { return Command(Resources.cmd_GoQueryLayerSelect_Text, () => GXtn.LayerFactory.SelectLayers(SelectedQuery.ConnectionPath, SelectedQuery.UID), SelectedQuery != null); } }
 
-        public ICommand CmdQueryEdit { get { return Command(EditQuery, SelectedQuery != null && SelectedQuery.ImgCode == enumResxImgCode.GxQryXTN); } }
+        public ICommand CmdQueryEdit { get { return Command(Resources.cmd_GoQueryEdit_Text, EditQuery, SelectedQuery != null && SelectedQuery.ImgCode == enumResxImgCode.GxQryXTN); } }
 
-        public ICommand CmdQueryCoordSys { get { return Command(PickCoordSys, SelectedQuery != null); } }
+        public ICommand CmdQueryCoordSys { get { return Command("Coordinate system", PickCoordSys, SelectedQuery != null); } }
 
-        public ICommand CmdQueryCreate { get { return Command(CreateQuery, SelectedItem != null && SelectedItem.DbRef != null && SelectedItem.DbRef.IsOpened); } }
+        public ICommand CmdQueryCreate { get { return Command(Resources.cmd_GoQueryCreate_Text, CreateQuery, SelectedItem != null && SelectedItem.DbRef != null && SelectedItem.DbRef.IsOpened); } }
 
-        public ICommand CmdQueryCopy { get { return Command(CopyQuery, SelectedQuery != null && SelectedQuery.CanCopy); } }
+        public ICommand CmdQueryCopy { get { return Command(Resources.cmd_GoQueryCopy_Text, CopyQuery, SelectedQuery != null && SelectedQuery.CanCopy); } }
 
-        public ICommand CmdQueryRemove { get { return Command(RemoveQuery, SelectedQuery != null); } }
+        public ICommand CmdQueryRemove { get { return Command(Resources.cmd_GoQueryRemove_Text, RemoveQuery, SelectedQuery != null); } }
 
-        public ICommand CmdProperties { get { return Command(() => GXtn.Dialog.ShowGoPropertyView(), SelectedItem != null); } }
+        public ICommand CmdProperties { get { return Command(Resources.cmd_GoProperties_Text, () => GXtn.Dialog.ShowGoPropertyView(), SelectedItem != null); } }
 
         /// <summary>
         /// A command whose failure is shown to the user.
         /// </summary>
-        private static ICommand Command(Action action, bool canExecute)
+        private static ICommand Command(string caption, Action action, bool canExecute)
         {
             return new CommandHandler(() =>
             {
@@ -163,7 +164,7 @@ namespace Drametix.GeODinXtn.AGP.UI
                 }
                 catch (Exception ex)
                 {
-                    GXtn.Dialog.ShowException(ex, string.Format("{0}...", action.Method.Name), Log);
+                    GXtn.Dialog.ShowException(ex, caption, Log);
                 }
             }, canExecute);
         }
