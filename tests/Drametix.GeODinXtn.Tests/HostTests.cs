@@ -56,9 +56,12 @@ namespace Drametix.GeODinXtn.Tests
       var module = new GXtnModule();
       Project.OpenAsync(TestHost.TempPath("linked.aprx")).Wait();
       module.ReadSettingsAsync(new Dictionary<string, string>() { { "PkgPath", pkgPath } }).Wait();
+      var written = new Dictionary<string, string>();
+      module.WriteSettingsAsync(written).Wait();
+      Assert.Equal(pkgPath, written["PkgPath"]);
       GXtn.Data.Close();
 
-      var written = new Dictionary<string, string>();
+      written.Clear();
       module.WriteSettingsAsync(written).Wait();
       Assert.Equal(pkgPath, written["DropPath"]);
 
@@ -104,7 +107,20 @@ namespace Drametix.GeODinXtn.Tests
       GoNode servers = pane.Nodes.First();
       GoDataBase pg = GXtn.Data.DataBases.Single(db => db.Name == "GxTestPG");
       Assert.Same(pg.Node, servers.Children.Single());
-      Assert.Null(GXtn.Data.DataBases.Single(db => db.Name == "GxTestMySQL").Node);
+      GoDataBase mysql = GXtn.Data.DataBases.Single(db => db.Name == "GxTestMySQL");
+      Assert.Null(mysql.Node);
+
+      pane.SelectedNode = servers;
+      KeyValuePair<string, ICommand> add = pane.CmdDataBaseAdd.Single();
+      Assert.Equal("GxTestMySQL", add.Key);
+      add.Value.Execute(null);
+      Assert.Same(mysql.Node, servers.Children.Last());
+      pane.SelectedNode = mysql.Node;
+      pane.CmdDataBaseSave.Execute(null);
+      GoExplorerViewModel.Refresh();
+
+      Assert.Equal(new[] { "GxTestMySQL", "GxTestPG" }, pane.Nodes.First().Children.Select(node => node.Text));
+      Assert.Contains(GXtn.Data.DataProvider.Load_GoDataBases(), db => db.Name == "GxTestMySQL");
     }
 
     /// <summary>
@@ -138,6 +154,39 @@ namespace Drametix.GeODinXtn.Tests
       List<GoNode> p01 = ProjectNode("P01").Children.ToList();
       Assert.Equal(pg.Queries.OfType<GoQuery>().Where(qry => qry.PrjID == "P01"), p01.OfType<GoNodeQry>().Select(node => node.Query));
       Assert.Equal(new[] { "Quarry outline", "Orthophoto" }, p01.Where(node => node.Item is GoLnkADC).Select(node => node.Text));
+    }
+
+    [Fact]
+    public void PropertyPaneShowsTheExplorersSelectedItem()
+    {
+      GoExplorerViewModel explorer = ExplorerWithOpenedDataBase();
+      explorer.SelectedNode = ProjectNode("P02");
+
+      GoPropertyDockpaneViewModel.Show();
+
+      var pane = (GoPropertyDockpaneViewModel)FrameworkApplication.DockPaneManager.Find(GoPropertyDockpaneViewModel.DockPaneID);
+      Assert.True(pane.IsActive);
+      Assert.Same(ProjectNode("P02").Item, pane.Item);
+    }
+
+    [Fact]
+    public void QueryBuilderOkKeepsTheEditedSqlInThePackage()
+    {
+      GoExplorerViewModel pane = ExplorerWithOpenedDataBase();
+      pane.SelectedNode = ProjectNode("P01");
+      pane.CmdQueryCreate.Execute(null);
+      GoNodeQry node = ProjectNode("P01").Children.OfType<GoNodeQry>().Single(n => n.Query.ImgCode == enumResxImgCode.GxQryXTN);
+      var builder = new GoQryBuilderVM(node);
+      builder.SQL = "SELECT LOC.* FROM GEODIN_LOC_LOCREG LOC WHERE LOC.LOCID = 1";
+
+      builder.Update();
+      string pkgPath = GXtn.Data.PkgPath;
+      GXtn.Data.Close();
+      GXtn.Data.Open(pkgPath, "0a1b2c3d-0000-4000-8000-0000000000ee", "");
+      GoDataBase pg = GXtn.Data.DataBases.Single(db => db.Name == "GxTestPG");
+      pg.Open();
+
+      Assert.Equal(builder.SQL, pg.Queries.OfType<GoQuery>().Single(qry => qry.UID == node.Query.UID).SQL);
     }
 
     [Fact]

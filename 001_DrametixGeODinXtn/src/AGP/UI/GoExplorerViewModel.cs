@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
@@ -17,6 +18,11 @@ namespace Drametix.GeODinXtn.AGP.UI
     internal class GoExplorerViewModel : DockPane
     {
         internal const string DockPaneID = "Drametix_GeODinXtn_AGP_Dockpane_GoExplorer";
+
+        /// <summary>
+        /// Caption of the coordinate system command, in the menu and in its error.
+        /// </summary>
+        public const string CoordSysCaption = "Coordinate system";
 
         private static readonly ILog Log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
@@ -78,10 +84,6 @@ namespace Drametix.GeODinXtn.AGP.UI
         {
             Nodes.Clear();
             SelectedNode = null;
-            foreach (GoDataBase db in GXtn.Data.DataBases)
-            {
-                db.Node = null;
-            }
             foreach (GoDBGroup grp in GXtn.Data.DataBaseGroups)
             {
                 GoNode grpNode = new GoNode(grp);
@@ -123,6 +125,23 @@ namespace Drametix.GeODinXtn.AGP.UI
 
         #region Commands on the selected node
 
+        /// <summary>
+        /// On a group: one command per database of the group that has no node yet; it adds the
+        /// database's node under the group.
+        /// </summary>
+        public IEnumerable<KeyValuePair<string, ICommand>> CmdDataBaseAdd
+        {
+            get
+            {
+                GoNode grpNode = SelectedNode;
+                GoDBGroup grp = SelectedItem as GoDBGroup;
+                if (grp == null)
+                    return Enumerable.Empty<KeyValuePair<string, ICommand>>();
+                return grp.FindMenuItemDataBases.Select(db => new KeyValuePair<string, ICommand>(db.Name,
+                    Command(Resources.cmd_GoDataBaseAdd_ToolTip, () => grpNode.Children.Add(DataBaseNode(db)), true))).ToList();
+            }
+        }
+
         public ICommand CmdDataBaseOpen { get { return Command(Resources.cmd_GoDataBaseOpen_Text, OpenDataBase, SelectedDataBase != null && !SelectedDataBase.IsOpened); } }
 
         public ICommand CmdDataBaseClose { get { return Command(Resources.cmd_GoDataBaseClose_Text, CloseDataBase, SelectedDataBase != null && SelectedDataBase.IsOpened); } }
@@ -141,7 +160,7 @@ namespace Drametix.GeODinXtn.AGP.UI
 
         public ICommand CmdQueryEdit { get { return Command(Resources.cmd_GoQueryEdit_Text, EditQuery, SelectedQuery != null && SelectedQuery.ImgCode == enumResxImgCode.GxQryXTN); } }
 
-        public ICommand CmdQueryCoordSys { get { return Command("Coordinate system", PickCoordSys, SelectedQuery != null); } }
+        public ICommand CmdQueryCoordSys { get { return Command(CoordSysCaption, PickCoordSys, SelectedQuery != null && SelectedQuery.ImgCode == enumResxImgCode.GxQryXTN); } }
 
         public ICommand CmdQueryCreate { get { return Command(Resources.cmd_GoQueryCreate_Text, CreateQuery, SelectedItem != null && SelectedItem.DbRef != null && SelectedItem.DbRef.IsOpened); } }
 
@@ -225,6 +244,8 @@ namespace Drametix.GeODinXtn.AGP.UI
             {
                 qry.Wkid = ((GoCoordSystem)result.Value).Wkid;
                 qry.Save();
+                // The next layer opens the query's table in the picked system.
+                GXtn.Data.TableCache.Remove(qry.ConnectionPath, qry.UID);
             }
         }
 

@@ -27,8 +27,7 @@ namespace Drametix.GeODinXtn.AGP.UI
             var pane = FrameworkApplication.DockPaneManager.Find(DockPaneID) as GoPropertyDockpaneViewModel;
             if (pane == null)
                 return;
-            var explorer = FrameworkApplication.DockPaneManager.Find(GoExplorerViewModel.DockPaneID) as GoExplorerViewModel;
-            pane.Item = explorer == null ? null : explorer.SelectedItem;
+            pane.Item = ((GoExplorerViewModel)FrameworkApplication.DockPaneManager.Find(GoExplorerViewModel.DockPaneID)).SelectedItem;
             pane.Activate();
         }
     }

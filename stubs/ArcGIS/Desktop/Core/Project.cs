@@ -41,12 +41,10 @@ namespace ArcGIS.Desktop.Core
       get { return _instance; }
     }
 
-    /// <summary>A geodatabase item for a .gdb folder, else a plain item.</summary>
+    /// <summary>A geodatabase item for a .gdb folder.</summary>
     public Item Create(string path)
     {
-      if (string.Equals(Path.GetExtension(path.TrimEnd('/', '\\')), ".gdb", StringComparison.OrdinalIgnoreCase))
-        return new GDBProjectItem(Path.GetFileName(path.TrimEnd('/', '\\')), path, path);
-      return new Item(path);
+      return new GDBProjectItem(Path.GetFileName(path.TrimEnd('/', '\\')), path, path);
     }
   }
 
@@ -103,7 +101,7 @@ namespace ArcGIS.Desktop.Core
         _current = new Project(path);
       }
       if (closed != null)
-        ProjectClosedEvent.Publish(new ProjectEventArgs(closed));
+        ProjectClosedEvent.Publish(new ProjectEventArgs());
       return Task.FromResult(Current);
     }
 
@@ -120,17 +118,11 @@ namespace ArcGIS.Desktop.Core
         return _items.OfType<T>().ToList();
     }
 
-    /// <summary>Lists the item in the project; false when it is listed already.</summary>
-    public bool AddItem(IProjectItem item)
+    /// <summary>Lists the item in the project.</summary>
+    public void AddItem(IProjectItem item)
     {
       lock (_lock)
-      {
-        Item added = (Item)item;
-        if (_items.Any(known => string.Equals(known.Path, added.Path, StringComparison.OrdinalIgnoreCase)))
-          return false;
-        _items.Add(added);
-        return true;
-      }
+        _items.Add((Item)item);
     }
   }
 }
@@ -140,12 +132,9 @@ namespace ArcGIS.Desktop.Core.Events
   /// <summary>Tells of a project.</summary>
   public class ProjectEventArgs : EventArgs
   {
-    internal ProjectEventArgs(Project project)
+    internal ProjectEventArgs()
     {
-      Project = project;
     }
-
-    public Project Project { get; private set; }
   }
 
   /// <summary>Raised after a project has closed.</summary>
@@ -155,10 +144,8 @@ namespace ArcGIS.Desktop.Core.Events
     private static readonly List<Action<ProjectEventArgs>> _subscribers = new List<Action<ProjectEventArgs>>();
 
     /// <summary>Calls the action each time a project has closed.</summary>
-    public static void Subscribe(Action<ProjectEventArgs> action, bool keepSubscriberAlive = false)
+    public static void Subscribe(Action<ProjectEventArgs> action)
     {
-      if (action == null)
-        throw new ArgumentNullException("action");
       lock (_lock)
         _subscribers.Add(action);
     }
