@@ -113,7 +113,10 @@ namespace Drametix.GeODinXtn.Tests
       pane.SelectedNode = servers;
       KeyValuePair<string, ICommand> add = pane.CmdDataBaseAdd.Single();
       Assert.Equal("GxTestMySQL", add.Key);
+      bool reread = false;
+      pane.PropertyChanged += (sender, e) => reread = true;
       add.Value.Execute(null);
+      Assert.True(reread);
       Assert.Same(mysql.Node, servers.Children.Last());
       pane.SelectedNode = mysql.Node;
       pane.CmdDataBaseSave.Execute(null);

@@ -138,7 +138,7 @@ namespace Drametix.GeODinXtn.AGP.UI
                 if (grp == null)
                     return Enumerable.Empty<KeyValuePair<string, ICommand>>();
                 return grp.FindMenuItemDataBases.Select(db => new KeyValuePair<string, ICommand>(db.Name,
-                    Command(Resources.cmd_GoDataBaseAdd_ToolTip, () => grpNode.Children.Add(DataBaseNode(db)), true))).ToList();
+                    Command(Resources.cmd_GoDataBaseAdd_ToolTip, () => { grpNode.Children.Add(DataBaseNode(db)); SelectedNode = grpNode; }, true))).ToList();
             }
         }
 
