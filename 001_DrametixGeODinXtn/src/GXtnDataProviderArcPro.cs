@@ -98,9 +98,9 @@ namespace Drametix.GeODinXtn
           }
           catch (Exception ex)
           {
-            // Any other exception leaves the result with Tag set to Empty and no error message, so
-            // the caller gets empty settings without a failure.
+            // Any other exception leaves the result with Tag set to Empty and fails it.
             Log.Fatal(string.Format("Catch {1}{0}{2}", "\n    ", ex.GetType(), ex.Message));
+            outInnResult.ErrorMessage = ex.Message;
           }
                             
           return outInnResult;
@@ -111,8 +111,7 @@ namespace Drametix.GeODinXtn
         tsk.Wait();
         outResult = tsk.Result;
         // The tag is never null after a normal return: it starts as Empty and is replaced only by
-        // select_PkgSettings. That method returns null only when a GeodatabaseException was
-        // caught.
+        // select_PkgSettings, which rethrows a GeodatabaseException.
         outPkgSettings = (GxPkgSettings)outResult.Tag;
       }
       // Runs on every path, including after base loading failed, so the settings are checked
@@ -124,14 +123,14 @@ namespace Drametix.GeODinXtn
     //--
     public override void Save_PkgSettings(GxPkgSettings pkgSettings, out GxResult outResult)
     {
-      // Always returned without a failure; exceptions from the queued work surface as an
-      // AggregateException from Wait.
-      outResult = new GxResult();
+      // Failed when the settings row could not be written; other exceptions from the queued work
+      // surface as an AggregateException from Wait.
+      GxResult result = outResult = new GxResult();
       Task task = QueuedTask.Run(() =>
       {
           using (Geodatabase dataGDB = new Geodatabase(new FileGeodatabaseConnectionPath(GxPath.ToUri(pkgSettings.PkgPath))))
           {
-            update_PkgSettings(dataGDB, pkgSettings);
+            update_PkgSettings(dataGDB, pkgSettings, result);
           }
       });
       // Waiting keeps the save finished before Create or any other caller goes on.
@@ -493,7 +492,7 @@ namespace Drametix.GeODinXtn
       outResult = new GxResult();
 
       // The settings are saved only after the base creation succeeds. Save_PkgSettings then
-      // replaces outResult with a new, non-failed result.
+      // replaces outResult with its own result.
       base.Create(pkgSettings, out outResult);
       if (!outResult.IsFailed)
       {
@@ -503,7 +502,7 @@ namespace Drametix.GeODinXtn
 
 
     //--
-    private void update_PkgSettings(Geodatabase dataGDB, GxPkgSettings pkgSettings)
+    private void update_PkgSettings(Geodatabase dataGDB, GxPkgSettings pkgSettings, GxResult outResult)
     {
       using (Table dataTab = dataGDB.OpenDataset<Table>("geodin_xtn_pkginfo"))
       {
@@ -548,6 +547,7 @@ namespace Drametix.GeODinXtn
         catch (GeodatabaseException ex)
         {
           Log.Error(string.Format("Catch {1}{0}{2}", "\n    ", ex.GetType(), ex.Message));
+          outResult.ErrorMessage = ex.Message;
         }
         finally
         {
@@ -597,6 +597,7 @@ namespace Drametix.GeODinXtn
         catch (GeodatabaseException ex)
         {
           Log.Fatal(string.Format("Catch {1}{0}{2}", "\n    ", ex.GetType(), ex.Message));
+          throw;
         }
         finally
         {

@@ -661,7 +661,7 @@ namespace Drametix.GeODinXtn
                     val = ExtractConfigSection(GAppConfig.Instance.IniText, DBName, ref iSecError);
 
                     string root1 = Path.Combine(GAppConfig.Instance.IniFolder,
-                                                Path.ChangeExtension(DBName, "ini"));
+                                                DBName + ".ini");
 
                     if (File.Exists(root1))
                     {

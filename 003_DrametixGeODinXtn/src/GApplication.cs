@@ -303,8 +303,8 @@ namespace Drametix.GeODinXtn
             else
             {
                 aProg = this.CreateComObject();
-                aPath = this.RequestINIFileName(aProg);
-                this.ReleaseComObject(ref aProg);
+                try { aPath = this.RequestINIFileName(aProg); }
+                finally { this.ReleaseComObject(ref aProg); }
             }
             return aPath;
         }
@@ -519,10 +519,9 @@ namespace Drametix.GeODinXtn
                     anInfo = "";
                     break;
 
-                // -254 defers to the program's own message, read from Prog rather than the passed
-                // object, so it needs a connected instance.
+                // -254 defers to the program's own message, read from the passed object.
                 case -254:
-                    anInfo = Convert.ToString(this.ProgType.InvokeMember("ExceptionMsg", System.Reflection.BindingFlags.GetProperty, null, this.Prog, null));
+                    anInfo = Convert.ToString(this.ProgType.InvokeMember("ExceptionMsg", System.Reflection.BindingFlags.GetProperty, null, comObj, null));
                     break;
 
                 default:

@@ -27,9 +27,8 @@ namespace Drametix.GeODinXtn
                 val = defaultValue;
             }
 
-            // A QWORD value arrives as long, and unboxing a long to int throws
-            // InvalidCastException.
-            return (int)val;
+            // A QWORD value arrives as long, so it is converted rather than unboxed.
+            return Convert.ToInt32(val);
         }
 
         /// <summary>
@@ -92,8 +91,7 @@ namespace Drametix.GeODinXtn
             // now search for the prog id string
             if (!string.IsNullOrEmpty(classId))
             {
-                // Here the path starts with a backslash, unlike the ProgID lookup.
-                key = $@"\CLSID\{classId}\LocalServer32\";
+                key = $@"CLSID\{classId}\LocalServer32\";
                 result = (string)GetDefaultRegistryValue(RegistryHive.ClassesRoot, key, String.Empty);
             }
 

@@ -299,7 +299,7 @@ namespace Drametix.GeODinXtn {
                 prjName = "<Datenbank>";
             }
             else {
-                var prjQuery = from row in GT_LOCPRMGR.AsEnumerable()
+                var prjQuery = from row in GT_LOCPRMGR?.AsEnumerable() ?? Enumerable.Empty<DataRow>()
                                where row.Field<string>("PRJ_ID") == prjID
                                select row.Field<string>("PRJ_NAME");
                 prjName = prjQuery.FirstOrDefault();
@@ -487,11 +487,12 @@ namespace Drametix.GeODinXtn {
                 DataColumn colName = GT_ADCDATA.Columns["ADC_NAME"];
                 DataColumn colFile = GT_ADCDATA.Columns["ADC_FILE"];
                 // Keeps only SHP, TIF and GRD entries of the given project that have a file. The
-                // type comparison ignores case, and a null ADC_TYPE throws on ToUpper.
+                // type comparison ignores case; an entry without a type is left out.
                 var incAdcs = from row in GT_ADCDATA.AsEnumerable()
                               where !row.IsNull(colPrjID)
                                      && row.Field<string>(colPrjID) == prjID
                                      && !row.IsNull(colFile)
+                                     && !row.IsNull(colType)
                                      && incTypes.Contains(row.Field<string>(colType).ToUpper())
                               select row;
                 // The result is deferred. It is evaluated against GT_ADCDATA when enumerated, not
@@ -648,14 +649,13 @@ namespace Drametix.GeODinXtn {
         ///   Open and initializes the GeODin data base connection
         /// </summary>
         public void Open() {
-            // The open check is made outside the lock, so two callers may both pass it. _Open then
-            // runs a second time under the lock.
-            if (IsOpened) {
-                Log.Debug(string.Format("{0} «{1}»\n\t GoDataBase is already open!"
-                                      , MethodBase.GetCurrentMethod().Name, Name));
-                return;
-            }
+            // The open check is made under the lock, so a second caller finds the database open.
             lock (goDataBaseLock) {
+                if (IsOpened) {
+                    Log.Debug(string.Format("{0} «{1}»\n\t GoDataBase is already open!"
+                                          , MethodBase.GetCurrentMethod().Name, Name));
+                    return;
+                }
                 Log.Debug(string.Format("{0} «{1}»..."
                                       , MethodBase.GetCurrentMethod().Name, Name));
                 _Open();
@@ -681,10 +681,8 @@ namespace Drametix.GeODinXtn {
                     DbCnn.Open();
                     doClose = true;
                 }
-                // The results of these two loads are discarded and the GT_ properties are not
-                // updated. Only the package query load changes state here.
-                DbCnn.Load_PRJDEFS(DbCnn.DbUsr);
-                DbCnn.Load_GLQEXEC();
+                GT_PRJDEFS = DbCnn.Load_PRJDEFS(DbCnn.DbUsr);
+                GT_GLQEXEC = DbCnn.Load_GLQEXEC();
                 GXtn.Data.Load_Query(PkgID, PL_QRYDEFS, PL_QRYTBLS);
             }
             catch (Exception exc) {
@@ -771,8 +769,7 @@ namespace Drametix.GeODinXtn {
             _Unload();
             RegVal = new RegSettings(Name);
             // The project list is loaded only when UniqueLocationID is 0. For any other value
-            // GT_LOCPRMGR stays null, PRJList returns an empty list, and Find_PrjName would fail
-            // on a null table.
+            // GT_LOCPRMGR stays null, and PRJList and Find_PrjName find no project.
             if (ConfigUniqueLocationID() == 0) {
                 GT_LOCPRMGR = DbCnn.Load_LOCPRMGR(ConfigProjectListDataSource());
             }

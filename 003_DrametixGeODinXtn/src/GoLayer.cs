@@ -15,6 +15,7 @@ namespace Drametix.GeODinXtn
         public GoLayer(GoQuery qry)
             : this() 
         {
+            Qry = qry;
         }
 
         /// <summary>

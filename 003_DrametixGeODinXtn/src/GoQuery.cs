@@ -205,10 +205,10 @@ namespace Drametix.GeODinXtn
             break;
           case enumResxImgCode.GxQryLOC:
           case enumResxImgCode.GxQryINV:
-            result = result && Name == other.Name;
+            result = result && Owner == other.Owner && Name == other.Name;
             break;
           case enumResxImgCode.GxQryGLQ:
-            result = result && Name == other.Name;
+            result = result && Owner == other.Owner && Name == other.Name;
             break;
           case enumResxImgCode.GxQryXTN:
             result = result && QNo == other.QNo;

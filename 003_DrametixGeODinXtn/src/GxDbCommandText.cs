@@ -257,7 +257,7 @@ namespace Drametix.GeODinXtn
     /// <returns></returns>
     public string Select_QryGLQ(string prjID, int id)
     {
-      string GEODIN_TABLE = TblPrefix;
+      string GEODIN_TABLE = Tbl.Prefix;
 
       string request1 = string.Format("SELECT * FROM {0}", Tbl.LOC_LOCREG);
       string request2 = string.Format("SELECT * FROM {0}_GLQ_LAYER WHERE GLQ_ID = {1}", Tbl.OwnerPrefix, id);

@@ -166,7 +166,7 @@ namespace Drametix.GeODinXtn
         {
             // A missing key gives null, and then nothing is returned for that root, so an empty
             // list is possible.
-            RegistryKey regKey = rootKey.OpenSubKey(@"Software\ODBC\ODBC.INI\ODBC Data Sources");
+            using (RegistryKey regKey = rootKey.OpenSubKey(@"Software\ODBC\ODBC.INI\ODBC Data Sources"))
             if (regKey != null)
             {
                 foreach (string value in regKey.GetValueNames())

@@ -26,6 +26,14 @@ namespace Drametix.GeODinXtn
             {
             ExcLevel = level;
             }
+        protected GxException(SerializationInfo info, StreamingContext context) : base(info, context)
+            {
+            }
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+            {
+            base.GetObjectData(info, context);
+            info.AddValue("ExcLevel", (byte)ExcLevel);
+            }
         public enumExcLevel ExcLevel { get; protected set; }
         public virtual string HelpKeyword
             {
@@ -68,10 +76,9 @@ namespace Drametix.GeODinXtn
             ExcLevel = level;
             base.HelpLink = helplink;
             }
-        protected GxDatastoreException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+        protected GxDatastoreException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context)
             {
-            // The level is read back as a byte under the key "ExcLevel". Whatever writes it must
-            // use the same key and a byte-sized value, or the cast gives a different level.
+            // The level is read back as a byte under the key "ExcLevel", as GxException writes it.
             ExcLevel = (enumExcLevel) info.GetByte("ExcLevel");
             }
         }
@@ -100,7 +107,7 @@ namespace Drametix.GeODinXtn
             ExcLevel = level;
             base.HelpLink = helplink;
             }
-        protected GxDbCnnException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+        protected GxDbCnnException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context)
             {
             ExcLevel = (enumExcLevel) info.GetByte("ExcLevel");
             }
@@ -129,7 +136,7 @@ namespace Drametix.GeODinXtn
             ExcLevel = level;
             base.HelpLink = helplink;
             }
-        protected GxDbCnnOpenFailed(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+        protected GxDbCnnOpenFailed(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context)
             {
             ExcLevel = (enumExcLevel) info.GetByte("ExcLevel");
             }
@@ -170,7 +177,7 @@ namespace Drametix.GeODinXtn
             ExcLevel = level;
             base.HelpLink = helplink;
             }
-        protected GxOperationException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+        protected GxOperationException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context)
             {
             ExcLevel = (enumExcLevel) info.GetByte("ExcLevel");
             }
@@ -200,10 +207,10 @@ namespace Drametix.GeODinXtn
             base.HelpLink = helplink;
             }
         /// <summary>
-        /// The level is read as a byte under "ExcLevel", as in the other types. It must match how
-        /// it was written.
+        /// The level is read as a byte under "ExcLevel", as in the other types and as GxException
+        /// writes it.
         /// </summary>
-        protected GxSqlException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+        protected GxSqlException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context)
             {
             ExcLevel = (enumExcLevel) info.GetByte("ExcLevel");
             }

@@ -25,6 +25,7 @@ namespace Drametix.GeODinXtn.Tests
       {
         db.Close();
       }
+      Assert.Equal("<unbekannt>", db.Find_PrjName("P01"));
     }
 
     [Fact]
@@ -42,7 +43,22 @@ namespace Drametix.GeODinXtn.Tests
         Assert.False(qrys.Single(qry => qry.Name == "All outcrops").HasException);
         Assert.True(qrys.Single(qry => qry.Name == "Deep boreholes").HasException);
 
+        GoQuery outcrops = qrys.Single(qry => qry.Name == "All outcrops");
+        Assert.False(((GoQuery)GoQuery.QryOBJ(db, "P01", enumResxImgCode.GxQryLOC, "All outcrops", 3, 0, "someone", 1)).Equals(outcrops));
+        Assert.Same(db, new GoLayer(outcrops).DbRef);
+
         Assert.Empty(db.Read_Queries(GoDataBase.DbPrjID));
+
+        LayerTests.Execute("INSERT INTO GEODIN_SYS_PRJDEFS (PRJ_ID, OBJ_ID, OBJ_DESC, OBJ_NAME, OBJ_OPT, OBJ_OWNER) VALUES ('P01', 6, 'LOCQUERY', @p0, 0, 'gxtest')", "Shallow boreholes");
+        try
+        {
+          db.Reload_Queries();
+          Assert.Contains(db.Read_Queries("P01").Cast<GoQuery>(), qry => qry.Name == "Shallow boreholes");
+        }
+        finally
+        {
+          LayerTests.Execute("DELETE FROM GEODIN_SYS_PRJDEFS WHERE OBJ_ID = 6");
+        }
       }
       finally
       {

@@ -75,6 +75,37 @@ namespace Drametix.GeODinXtn.Tests
       Assert.Empty(GAppConfig.Instance.DataBases);
       Assert.Equal(GAppConfig.Instance.XtnDBGroupHidden, GAppConfig.Instance.DataBaseGroups.Last().Name);
     }
+
+    [Fact]
+    public void TheProgramsHandleRootAndServerAreReadFromTheRegistry()
+    {
+      const string clsid = "{0A1B2C3D-0000-4000-8000-0000000000CC}";
+      using (RegistryKey key = Registry.CurrentUser.CreateSubKey(GRegistry.Key.System))
+      {
+        key.SetValue("Handle", 5L, RegistryValueKind.QWord);
+        key.SetValue("RootDir", "/opt/geodin");
+      }
+      using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(@"GeODin.Application.9.9\CLSID"))
+      {
+        key.SetValue("", clsid);
+      }
+      using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(@"CLSID\" + clsid + @"\LocalServer32"))
+      {
+        key.SetValue("", "/opt/geodin/geodin.exe");
+      }
+      try
+      {
+        Assert.Equal(5, GRegistry.GetHandle());
+        Assert.Equal("/opt/geodin", GRegistry.GetRootDir());
+        Assert.Equal("/opt/geodin/geodin.exe", GRegistry.GetLocalServer32("GeODin.Application.9.9"));
+      }
+      finally
+      {
+        Registry.CurrentUser.DeleteSubKeyTree(GRegistry.Key.System);
+        Registry.ClassesRoot.DeleteSubKeyTree("GeODin.Application.9.9");
+        Registry.ClassesRoot.DeleteSubKeyTree(@"CLSID\" + clsid);
+      }
+    }
   }
 
   public class ConnectionTests

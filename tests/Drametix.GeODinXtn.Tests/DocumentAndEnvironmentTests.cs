@@ -44,6 +44,8 @@ namespace Drametix.GeODinXtn.Tests
     {
       string conf = TestHost.Fixture("config", "geodin.ini");
       string pkgPath = TestHost.CreatePackage(conf);
+      GxResult result;
+      GXtn.Data.DataProvider.Save_PkgSettings(new GxPkgSettings() { PkgPath = pkgPath, PkgConf = conf, PkgData = "/data" }, out result);
       var header = new GxDocSettings();
       header.SetItem("DropPath", "/old/drop.gdb");
       header.DocPath = "/maps/a.aprx";
@@ -60,7 +62,7 @@ namespace Drametix.GeODinXtn.Tests
 
       Assert.False(header.Items.ContainsKey("DropPath"));
       Assert.Equal(pkgPath, header.Items["PkgPath"]);
-      Assert.Equal(pkgPath, header.Items["PkgData"]);
+      Assert.Equal("/data", header.Items["PkgData"]);
       Assert.Equal(conf, header.Items["PkgConf"]);
       Assert.Equal("/maps/a.aprx", header.Items["LastPath"]);
       Assert.Equal(header.DocGUID, header.Items["LastGUID"]);

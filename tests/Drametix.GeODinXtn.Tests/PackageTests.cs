@@ -134,6 +134,11 @@ namespace Drametix.GeODinXtn.Tests
       Assert.Equal("/other/geodin.ini", settings.PkgConf);
       Assert.Equal("/data", settings.PkgData);
       Assert.Single(Rows(pkgPath, "geodin_xtn_pkginfo", "PKG_DESC = 'GxPkgConf'", "PKG_UID"));
+
+      // A folder in the way of the stand-in's temporary file: the package cannot be written.
+      Directory.CreateDirectory(Path.Combine(pkgPath, "geodatabase.xml.tmp"));
+      GXtn.Data.DataProvider.Save_PkgSettings(new GxPkgSettings() { PkgPath = pkgPath, PkgConf = "/third/geodin.ini" }, out result);
+      Assert.True(result.IsFailed);
     }
 
     [Fact]

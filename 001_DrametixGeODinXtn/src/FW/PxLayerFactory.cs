@@ -2,6 +2,7 @@ using System;
 using ArcGIS.Desktop.Mapping;
 using System.Collections.Generic;
 using System.Linq;
+using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Core;
 using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Framework.Dialogs;
@@ -138,8 +139,9 @@ namespace Drametix.GeODinXtn.FW
             // ignoring case; null arguments throw here.
             return mapView.Map.GetLayersAsFlattenedList()
                             .OfType<FeatureLayer>()
-                            .Where(lyr => tableName.Equals(lyr.GetTable().GetName(), StringComparison.CurrentCultureIgnoreCase)
-                                       && datastorePath.Equals(lyr.GetTable().GetDatastore().GetPath().LocalPath, StringComparison.CurrentCultureIgnoreCase));
+                            .Where(lyr => { using (Table table = lyr.GetTable()) using (Datastore datastore = table.GetDatastore())
+                                         return tableName.Equals(table.GetName(), StringComparison.CurrentCultureIgnoreCase)
+                                             && datastorePath.Equals(datastore.GetPath().LocalPath, StringComparison.CurrentCultureIgnoreCase); });
         }
 
         public void ShowContentsDockPane()

@@ -274,8 +274,7 @@ namespace Drametix.GeODinXtn.DM
       {
         Items.Clear();
         Items["PkgPath"] = GXtn.Settings.PkgPath;
-        // PkgData is written with PkgPath, not GXtn.Settings.PkgData.
-        Items["PkgData"] = GXtn.Settings.PkgPath;
+        Items["PkgData"] = GXtn.Settings.PkgData;
         Items["PkgConf"] = GXtn.Settings.PkgConf;
         Items["LastPath"] = _SavingDocPath;
         Items["LastGUID"] = _SavingDocGUID;
