@@ -194,11 +194,11 @@ namespace Drametix.GeODinXtn
         }
 
         // Create GoDataBase from remaining template databases
-        foreach (var curDBConf in tplDBs.Select(dbConf => { return new GoDataBase(dbConf); }))
+        foreach (var newDB in tplDBs.Select(dbConf => { return new GoDataBase(dbConf); }))
         {
           // AutoOpen templates are saved before they are added to the list.
-          if (curDBConf.AutoOpen) { curDBConf.Save(); }
-          DataBases.Add(curDBConf);
+          if (newDB.AutoOpen) { newDB.Save(); }
+          DataBases.Add(newDB);
         }
       }
     }
@@ -339,10 +339,10 @@ namespace Drametix.GeODinXtn
 
       if (!string.IsNullOrEmpty(GXtn.Data.PkgPath))
       {
-        // Load/cast DataBase list from packaged database
+        // Load DataBase list from packaged database
         foreach (var db in GXtn.Data.DataProvider.Load_GoDataBases())
         {
-          Add((GoDataBase)db);
+          Add(db);
         }
       }
 

@@ -33,14 +33,14 @@ namespace Drametix.GeODinXtn.DA
         public void Add(string qualifiedName, object table)
         {
             // Can't change the case;
-            var cache = Find(qualifiedName);
+            var storedKey = Find(qualifiedName);
             // An existing key that differs only in case is reused, so the dictionary's
             // case-sensitive Add sees it and throws on the duplicate instead of storing a second
             // entry whose spelling differs only in case.
-            cache = cache ?? qualifiedName;
+            storedKey = storedKey ?? qualifiedName;
             // Dictionary.Add throws ArgumentException when the key is already present and
             // ArgumentNullException when it is null.
-            tableCache.Add(cache, table);
+            tableCache.Add(storedKey, table);
         }
 
         /// <summary>
@@ -134,9 +134,9 @@ namespace Drametix.GeODinXtn.DA
         public void Remove(string qualifiedName)
         {
             // Removing an absent name is a no-op rather than an error.
-            var cache = Find(qualifiedName);
-            if (cache != null)
-                tableCache.Remove(cache);
+            var storedKey = Find(qualifiedName);
+            if (storedKey != null)
+                tableCache.Remove(storedKey);
         }
 
         /// <summary>
@@ -160,9 +160,9 @@ namespace Drametix.GeODinXtn.DA
             // The stored key from Find is needed because the dictionary indexer compares
             // case-sensitively and would throw KeyNotFoundException for a name differing only in
             // case.
-            var cache = Find(qualifiedName);
-            if (cache != null)
-                return tableCache[cache];
+            var storedKey = Find(qualifiedName);
+            if (storedKey != null)
+                return tableCache[storedKey];
             return null;
         }
 

@@ -52,8 +52,7 @@ namespace Drametix.GeODinXtn.DM
     }
     public byte[] PKG_DATA()
     {
-      byte[] _data = GXtnDataProvider.Compress(this);
-      return _data;
+      return GXtnDataProvider.Compress(this);
     }
     #endregion
 

@@ -137,29 +137,27 @@ namespace Drametix.GeODinXtn.FW
         /// </summary>
         public static List<string> AppFolders()
         {
-            // Inside this method the local named Path hides System.IO.Path, so Path.Combine can't
-            // be called here without the full name.
-            string Path;
+            string folder;
             List<string> ret = new List<string>();
 
             // The first allowed location is $(PGTN_DIR) override
-            Path = GxEnv.OptionalAppData;
-            if (!string.IsNullOrEmpty(Path) && Directory.Exists(Path)) ret.Add(Path);
+            folder = GxEnv.OptionalAppData;
+            if (!string.IsNullOrEmpty(folder) && Directory.Exists(folder)) ret.Add(folder);
 
             // The next allowed location is ${LocalAppData}
-            Path = GxEnv.LocalAppData;
+            folder = GxEnv.LocalAppData;
             // Callers search this list in order, so an earlier folder overrides a later one. Only
             // existing folders are added, and the same folder can appear twice when PGTN_DIR
             // points at one of the standard locations.
-            if (Directory.Exists(Path)) ret.Add(Path);
+            if (Directory.Exists(folder)) ret.Add(folder);
 
             // The next allowed location is ${ApplicationData}
-            Path = GxEnv.AppData;
-            if (Directory.Exists(Path)) ret.Add(Path);
+            folder = GxEnv.AppData;
+            if (Directory.Exists(folder)) ret.Add(folder);
 
             // The next allowed location is $(ProgramData)
-            Path = GxEnv.CommonAppData;
-            if (Directory.Exists(Path)) ret.Add(Path);
+            folder = GxEnv.CommonAppData;
+            if (Directory.Exists(folder)) ret.Add(folder);
 
             // The last allowed location is ${AppLocation}
             ret.Add(GxEnv.AppLocation);
@@ -216,11 +214,11 @@ namespace Drametix.GeODinXtn.FW
         /// <returns>resource string from Properties.Resources</returns>
         public static string ResxText(enumResxTextCode code)
         {
-            string format = code.ToString();
+            string name = code.ToString();
 
             // No culture is passed, so the current UI culture is used and
             // Properties.Resources.Culture has no effect here.
-            return Properties.Resources.ResourceManager.GetString(format);
+            return Properties.Resources.ResourceManager.GetString(name);
         }
 
         /// <summary>
