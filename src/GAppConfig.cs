@@ -783,14 +783,14 @@ namespace Drametix.GeODinXtn
 
             if (string.IsNullOrEmpty(aDACCnn))
             {
-                FuncName = $"{FuncName}{"\n    "}" 
+                FuncName = $"{FuncName}{FW.GxEnv.LogMsgNewLine}" 
                             + $"FireDACConnection is null or empty!";
 
                 GAppConfig.Instance.Log.Warn(FuncName);
             }
             else
             {
-                FuncName = $"{FuncName}{"\n    "}" 
+                FuncName = $"{FuncName}{FW.GxEnv.LogMsgNewLine}" 
                             + $"{"FireDACConnection",-24}= {MaskPassword(aDACCnn)}";
 
                 // Splits "KEY=value;KEY=value" pairs; \G keeps each match adjacent to the previous
@@ -811,13 +811,13 @@ namespace Drametix.GeODinXtn
                     // parameter twice, in any case, fails here.
                     KeyVals.Add(Key, Val);
 
-                    FuncName = $"{FuncName}{"\n    "}"
+                    FuncName = $"{FuncName}{FW.GxEnv.LogMsgNewLine}"
                             + $"    {Key,-20}= {(Key == "PASSWORD" ? "***" : Val)}";
                 }
 
                 if(!KeyVals.ContainsKey("DRIVERID"))
                 {
-                    FuncName = $"{FuncName}{"\n    "}" 
+                    FuncName = $"{FuncName}{FW.GxEnv.LogMsgNewLine}" 
                             + $"FireDAC parameter DRIVERID was not found!";
 
                     GAppConfig.Instance.Log.Warn(FuncName);
@@ -839,7 +839,7 @@ namespace Drametix.GeODinXtn
                             val = TryConvertDACCnn_Ora(KeyVals);
                             break;
                         default:
-                            FuncName = $"{FuncName}{"\n    "}" 
+                            FuncName = $"{FuncName}{FW.GxEnv.LogMsgNewLine}" 
                                         + $"FireDAC parameter {"DRIVERID"} «{KeyVals["DRIVERID"]}» is not supported!";
 
                             GAppConfig.Instance.Log.Warn(FuncName);
@@ -861,21 +861,21 @@ namespace Drametix.GeODinXtn
 
             if(DACParams == null || !DACParams.ContainsKey("DRIVERID"))
             {
-                FuncName = $"{FuncName}{"\n    "}" 
+                FuncName = $"{FuncName}{FW.GxEnv.LogMsgNewLine}" 
                             + $"FireDAC parameter {"DRIVERID"} was not found!";
 
                 GAppConfig.Instance.Log.Warn(FuncName);
             }
             else if(DACParams["DRIVERID"] != "MSAcc")
             {
-                FuncName = $"{FuncName}{"\n    "}" 
+                FuncName = $"{FuncName}{FW.GxEnv.LogMsgNewLine}" 
                             + $"FireDAC parameter {"DRIVERID"} «{DACParams["DRIVERID"]}» is not supported!";
 
                 GAppConfig.Instance.Log.Warn(FuncName);
             }
             else if(!DACParams.ContainsKey("DATABASE"))
             {
-                FuncName = $"{FuncName}{"\n    "}" 
+                FuncName = $"{FuncName}{FW.GxEnv.LogMsgNewLine}" 
                             + $"FireDAC parameter {"DATABASE"} was not found!";
 
                 GAppConfig.Instance.Log.Warn(FuncName);
@@ -890,7 +890,7 @@ namespace Drametix.GeODinXtn
                 switch(AccDbType)
                 {
                     case ".mdb":
-                        Provider = GxDbProviderOLE.GetMSJetOleDdProviders().FirstOrDefault();
+                        Provider = GxDbProviderOLE.GetMSJetOleDbProviders().FirstOrDefault();
                         break;
                     case ".accdb":
                         Provider = GxDbProviderOLE.GetMSAceOleDbProviders().FirstOrDefault(); 
@@ -902,7 +902,7 @@ namespace Drametix.GeODinXtn
 
                 if(string.IsNullOrEmpty(Provider))
                 {
-                    FuncName = $"{FuncName}{"\n    "}" 
+                    FuncName = $"{FuncName}{FW.GxEnv.LogMsgNewLine}" 
                                 + $"Database typ «{AccDbType}» is not supported!";
 
                     GAppConfig.Instance.Log.Warn(FuncName);
@@ -929,7 +929,7 @@ namespace Drametix.GeODinXtn
                 // Null when no provider was found, so the caller gets no ADO string.
                 val = CnnBldr?.ConnectionString;
 
-                FuncName = $"{FuncName}{"\n    "}"
+                FuncName = $"{FuncName}{FW.GxEnv.LogMsgNewLine}"
                             + $"{"ADOConnection",-24}= {MaskPassword(val)}";
 
                 GAppConfig.Instance.Log.Debug(FuncName);
@@ -947,21 +947,21 @@ namespace Drametix.GeODinXtn
 
             if(DACParams == null || !DACParams.ContainsKey("DRIVERID"))
             {
-                FuncName = $"{FuncName}{"\n    "}" 
+                FuncName = $"{FuncName}{FW.GxEnv.LogMsgNewLine}" 
                             + $"FireDAC parameter {"DRIVERID"} was not found!";
 
                 GAppConfig.Instance.Log.Warn(FuncName);
             }
             else if(DACParams["DRIVERID"] != "MSSQL")
             {
-                FuncName = $"{FuncName}{"\n    "}" 
+                FuncName = $"{FuncName}{FW.GxEnv.LogMsgNewLine}" 
                             + $"FireDAC parameter {"DRIVERID"} «{DACParams["DRIVERID"]}» is not supported!";
 
                 GAppConfig.Instance.Log.Warn(FuncName);
             }
             else if(!DACParams.ContainsKey("SERVER"))
             {
-                FuncName = $"{FuncName}{"\n    "}" 
+                FuncName = $"{FuncName}{FW.GxEnv.LogMsgNewLine}" 
                             + $"FireDAC parameter {"SERVER"} was not found!";
 
                 GAppConfig.Instance.Log.Warn(FuncName);
@@ -988,7 +988,7 @@ namespace Drametix.GeODinXtn
 
                 val = CnnBldr.ConnectionString;
 
-                FuncName = $"{FuncName}{"\n    "}"
+                FuncName = $"{FuncName}{FW.GxEnv.LogMsgNewLine}"
                             + $"{"ADOConnection",-24}= {MaskPassword(val)}";
 
                 GAppConfig.Instance.Log.Debug(FuncName);
@@ -1006,21 +1006,21 @@ namespace Drametix.GeODinXtn
 
             if(DACParams == null || !DACParams.ContainsKey("DRIVERID"))
             {
-                FuncName = $"{FuncName}{"\n    "}" 
+                FuncName = $"{FuncName}{FW.GxEnv.LogMsgNewLine}" 
                             + $"FireDAC parameter {"DRIVERID"} was not found!";
 
                 GAppConfig.Instance.Log.Warn(FuncName);
             }
             else if(DACParams["DRIVERID"] != "Ora")
             {
-                FuncName = $"{FuncName}{"\n    "}" 
+                FuncName = $"{FuncName}{FW.GxEnv.LogMsgNewLine}" 
                             + $"FireDAC parameter {"DRIVERID"} «{DACParams["DRIVERID"]}» is not supported!";
 
                 GAppConfig.Instance.Log.Warn(FuncName);
             }
             else if(!DACParams.ContainsKey("DATABASE"))
             {
-                FuncName = $"{FuncName}{"\n    "}" 
+                FuncName = $"{FuncName}{FW.GxEnv.LogMsgNewLine}" 
                             + $"FireDAC parameter {"DATABASE"} was not found!";
 
                 GAppConfig.Instance.Log.Warn(FuncName);
@@ -1043,7 +1043,7 @@ namespace Drametix.GeODinXtn
 
                 val = CnnBldr.ConnectionString;
 
-                FuncName = $"{FuncName}{"\n    "}"
+                FuncName = $"{FuncName}{FW.GxEnv.LogMsgNewLine}"
                             + $"{"ADOConnection",-24}= {MaskPassword(val)}";
 
                 GAppConfig.Instance.Log.Debug(FuncName);

@@ -598,7 +598,7 @@ namespace Drametix.GeODinXtn
                 {
                     int aVal = (int)aObj;
                     aName = "";
-                    Log.Error(string.Format("Catch {1}{0}{2}", "\n    ", "COM-Exception", string.Format("COM-Request {0} failed with code {1}", method, aVal)));
+                    Log.Error(string.Format("Catch {1}{0}{2}", GxEnv.LogMsgNewLine, "COM-Exception", string.Format("COM-Request {0} failed with code {1}", method, aVal)));
                 }
                 else
                 {

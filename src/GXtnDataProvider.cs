@@ -221,7 +221,7 @@ namespace Drametix.GeODinXtn
         Log.Warn(string.Format(
           "GeODinXtn Package was moved/renamed{0}" +
           "old Path: {1}{0}new Path: {2}",
-          "\n    ",
+          GxEnv.LogMsgNewLine,
           pkgSettings.PkgPath,
           pkgPath));
       }
@@ -336,7 +336,7 @@ namespace Drametix.GeODinXtn
       if (File.Exists(gdbSchemaPath) == false)
       {
         Log.Fatal(String.Format("{1}{0}{2} nout found!",
-            "\n    ", System.Reflection.MethodBase
+            GxEnv.LogMsgNewLine, System.Reflection.MethodBase
             .GetCurrentMethod().Name, gdbSchemaPath));
 
         throw new GxException(
@@ -369,7 +369,7 @@ namespace Drametix.GeODinXtn
       catch (Exception ex)
       {
         Log.Error(String.Format("{1}{0}Create {2} failed!",
-          "\n    ", System.Reflection.MethodBase
+          GxEnv.LogMsgNewLine, System.Reflection.MethodBase
           .GetCurrentMethod().Name, pkgPath), ex);
 
         throw new GxException(

@@ -92,14 +92,14 @@ namespace Drametix.GeODinXtn
           }
           catch (GeodatabaseNotFoundOrOpenedException ex)
           {
-            Log.Debug(string.Format("Catch {1}{0}{2}", "\n    ", ex.GetType(), ex.Message));
+            Log.Debug(string.Format("Catch {1}{0}{2}", GxEnv.LogMsgNewLine, ex.GetType(), ex.Message));
             Log.Warn(string.Format("{0}{1}", "\t", ex.Message));
             outInnResult.ErrorMessage = ex.Message;
           }
           catch (Exception ex)
           {
             // Any other exception leaves the result with Tag set to Empty and fails it.
-            Log.Fatal(string.Format("Catch {1}{0}{2}", "\n    ", ex.GetType(), ex.Message));
+            Log.Fatal(string.Format("Catch {1}{0}{2}", GxEnv.LogMsgNewLine, ex.GetType(), ex.Message));
             outInnResult.ErrorMessage = ex.Message;
           }
                             
@@ -189,7 +189,7 @@ namespace Drametix.GeODinXtn
         catch (Exception ex)
         {
           // A failed release is only logged at debug level, and the path is still cleared below.
-          Log.Debug(string.Format("Catch {1}{0}{2}", "\n    ", ex.GetType(), ex.Message));
+          Log.Debug(string.Format("Catch {1}{0}{2}", GxEnv.LogMsgNewLine, ex.GetType(), ex.Message));
         }
 
         // Cleared only after the release attempt, so a second Close_Pkg skips the geodatabase
@@ -323,7 +323,7 @@ namespace Drametix.GeODinXtn
       }
       catch (Exception ex)
       {
-        Log.Fatal(string.Format("Catch {1}{0}{2}", "\n    ", ex.GetType(), ex.Message));
+        Log.Fatal(string.Format("Catch {1}{0}{2}", GxEnv.LogMsgNewLine, ex.GetType(), ex.Message));
         result = null;
       }
       return result;
@@ -376,7 +376,7 @@ namespace Drametix.GeODinXtn
         {
           // Only GeodatabaseException is caught here. Other exceptions go to the caller, after the
           // finally block has disposed the row objects.
-          Log.Error(string.Format("Catch {1}{0}{2}", "\n    ", ex.GetType(), ex.Message));
+          Log.Error(string.Format("Catch {1}{0}{2}", GxEnv.LogMsgNewLine, ex.GetType(), ex.Message));
         }
         finally
         {
@@ -435,7 +435,7 @@ namespace Drametix.GeODinXtn
         }
         catch (GeodatabaseException ex)
         {
-          Log.Error(string.Format("Catch {1}{0}{2}", "\n    ", ex.GetType(), ex.Message));
+          Log.Error(string.Format("Catch {1}{0}{2}", GxEnv.LogMsgNewLine, ex.GetType(), ex.Message));
         }
         finally
         {
@@ -471,12 +471,12 @@ namespace Drametix.GeODinXtn
           else
           {
             // A missing lock row is only logged; the method does not fail.
-            Log.Error(string.Format("Catch {1}{0}{2}", "\n    ", "PkgLockRowNotFound", "WhereClause: " + whereClause));
+            Log.Error(string.Format("Catch {1}{0}{2}", GxEnv.LogMsgNewLine, "PkgLockRowNotFound", "WhereClause: " + whereClause));
           }
         }
         catch (GeodatabaseException ex)
         {
-          Log.Error(string.Format("Catch {1}{0}{2}", "\n    ", ex.GetType(), ex.Message));
+          Log.Error(string.Format("Catch {1}{0}{2}", GxEnv.LogMsgNewLine, ex.GetType(), ex.Message));
         }
         finally
         {
@@ -546,7 +546,7 @@ namespace Drametix.GeODinXtn
         }
         catch (GeodatabaseException ex)
         {
-          Log.Error(string.Format("Catch {1}{0}{2}", "\n    ", ex.GetType(), ex.Message));
+          Log.Error(string.Format("Catch {1}{0}{2}", GxEnv.LogMsgNewLine, ex.GetType(), ex.Message));
           outResult.ErrorMessage = ex.Message;
         }
         finally
@@ -583,20 +583,20 @@ namespace Drametix.GeODinXtn
             }
             else
             {
-              Log.Error(string.Format("{1}{0}{2} not saved!", "\n    ", MethodBase.GetCurrentMethod().Name, "GxPkgConf"));
+              Log.Error(string.Format("{1}{0}{2} not saved!", GxEnv.LogMsgNewLine, MethodBase.GetCurrentMethod().Name, "GxPkgConf"));
               sqlPkgSettings = GxPkgSettings.Empty;
             }//else
           }
           else
           {
-            Log.Error(string.Format("{1}{0}{2} not found!", "\n    ", MethodBase.GetCurrentMethod().Name, "GxPkgConf"));
+            Log.Error(string.Format("{1}{0}{2} not found!", GxEnv.LogMsgNewLine, MethodBase.GetCurrentMethod().Name, "GxPkgConf"));
             sqlPkgSettings = GxPkgSettings.Empty;
           }//else
 
         }
         catch (GeodatabaseException ex)
         {
-          Log.Fatal(string.Format("Catch {1}{0}{2}", "\n    ", ex.GetType(), ex.Message));
+          Log.Fatal(string.Format("Catch {1}{0}{2}", GxEnv.LogMsgNewLine, ex.GetType(), ex.Message));
           throw;
         }
         finally
@@ -653,7 +653,7 @@ namespace Drametix.GeODinXtn
         }
         catch (GeodatabaseException ex)
         {
-          Log.Error(string.Format("Catch {1}{0}{2}", "\n    ", ex.GetType(), ex.Message));
+          Log.Error(string.Format("Catch {1}{0}{2}", GxEnv.LogMsgNewLine, ex.GetType(), ex.Message));
         }
         finally
         {
@@ -689,7 +689,7 @@ namespace Drametix.GeODinXtn
         }
         catch (GeodatabaseException ex)
         {
-          Log.Error(string.Format("Catch {1}{0}{2}", "\n    ", ex.GetType(), ex.Message));
+          Log.Error(string.Format("Catch {1}{0}{2}", GxEnv.LogMsgNewLine, ex.GetType(), ex.Message));
         }
         finally
         {
@@ -728,7 +728,7 @@ namespace Drametix.GeODinXtn
       }
       catch (GeodatabaseException ex)
       {
-        Log.Fatal(string.Format("Catch {1}{0}{2}", "\n    ", ex.GetType(), ex.Message));
+        Log.Fatal(string.Format("Catch {1}{0}{2}", GxEnv.LogMsgNewLine, ex.GetType(), ex.Message));
       }
       return _goDBs;
     } //Select_GoDataBases
@@ -781,7 +781,7 @@ namespace Drametix.GeODinXtn
         }
         catch (GeodatabaseException ex)
         {
-          Log.Error(string.Format("Catch {1}{0}{2}", "\n    ", ex.GetType(), ex.Message));
+          Log.Error(string.Format("Catch {1}{0}{2}", GxEnv.LogMsgNewLine, ex.GetType(), ex.Message));
         }
         finally
         {
@@ -816,7 +816,7 @@ namespace Drametix.GeODinXtn
         }
         catch (GeodatabaseException ex)
         {
-          Log.Error(string.Format("Catch {1}{0}{2}", "\n    ", ex.GetType(), ex.Message));
+          Log.Error(string.Format("Catch {1}{0}{2}", GxEnv.LogMsgNewLine, ex.GetType(), ex.Message));
         }
         finally
         {
@@ -854,7 +854,7 @@ namespace Drametix.GeODinXtn
       }
       catch (GeodatabaseException ex)
       {
-        Log.Fatal(string.Format("Catch {1}{0}{2}", "\n    ", ex.GetType(), ex.Message));
+        Log.Fatal(string.Format("Catch {1}{0}{2}", GxEnv.LogMsgNewLine, ex.GetType(), ex.Message));
       }
 
     } //Select_QryDefs

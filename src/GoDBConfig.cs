@@ -97,7 +97,7 @@ namespace Drametix.GeODinXtn
             }
             catch (Exception ex)
             {
-                Log.Debug(string.Format("Catch {1}{0}{2}", "\n    ", ex.GetType(), ex.Message));
+                Log.Debug(string.Format("Catch {1}{0}{2}", FW.GxEnv.LogMsgNewLine, ex.GetType(), ex.Message));
             }
             //
             if (!string.IsNullOrEmpty(info))

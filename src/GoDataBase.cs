@@ -347,7 +347,7 @@ namespace Drametix.GeODinXtn {
             }
             catch (Exception exc) {
                 Log.Fatal(string.Format("Catch {0} @List_Queries(){1}{2}"
-                                      , exc.GetType(), "\n    ", exc.Message), exc);
+                                      , exc.GetType(), GxEnv.LogMsgNewLine, exc.Message), exc);
                 return new List<IGoQuery>();
             }
             finally {
@@ -687,7 +687,7 @@ namespace Drametix.GeODinXtn {
             }
             catch (Exception exc) {
                 Log.Fatal(string.Format("Catch {0} @Reload_Queries(){1}{2}"
-                                      , exc.GetType(), "\n    ", exc.Message), exc);
+                                      , exc.GetType(), GxEnv.LogMsgNewLine, exc.Message), exc);
             }
             finally {
                 if (doClose) {

@@ -152,7 +152,7 @@ namespace Drametix.GeODinXtn
 
     public string Load_ADCALIAS()
     {
-      string query = string.Format("SELECT * FROM {0}", Tbl.ADC_ADCDALIAS);
+      string query = string.Format("SELECT * FROM {0}", Tbl.ADC_ADCALIAS);
       return query;
     }
 
@@ -257,13 +257,13 @@ namespace Drametix.GeODinXtn
     /// <returns></returns>
     public string Select_QryGLQ(string prjID, int id)
     {
-      string GEODIN_TABLE = Tbl.Prefix;
+      string tblPrefix = Tbl.Prefix;
 
       string request1 = string.Format("SELECT * FROM {0}", Tbl.LOC_LOCREG);
       string request2 = string.Format("SELECT * FROM {0}_GLQ_LAYER WHERE GLQ_ID = {1}", Tbl.OwnerPrefix, id);
       // The result-description table uses the prefix without the owner, unlike the layer table
       // above it.
-      string request3 = string.Format("{0}_GLQ_RESDESC", GEODIN_TABLE);
+      string request3 = string.Format("{0}_GLQ_RESDESC", tblPrefix);
       string sqlsXtra = "LOC.XCOORD AS SQL_X1,  LOC.YCOORD AS SQL_Y1, (LOC.ZCOORDB - GLQ.DEPTHFROM) AS SQL_Z1, (LOC.ZCOORDB - GLQ.DEPTHTO) AS SQL_Z2, LOC.EPSG AS SQL_EPSG ";
 
       if (!string.IsNullOrEmpty(prjID))
@@ -292,7 +292,7 @@ namespace Drametix.GeODinXtn
       public string Owner { get; private set; }
       public string Prefix { get; private set; }
       public string OwnerPrefix { get; private set; }
-      public string ADC_ADCDALIAS
+      public string ADC_ADCALIAS
       {
         get { return string.Format(@"{0}_ADC_ADCALIAS", OwnerPrefix); }
       }

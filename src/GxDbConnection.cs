@@ -144,7 +144,7 @@ namespace Drametix.GeODinXtn
         {
           switch (key.ToLower())
           {
-            case "provider": provKey = (string)key; DbCnnPrv = (string)connStrBuilder[key]; break;
+            case "provider": provKey = key; DbCnnPrv = (string)connStrBuilder[key]; break;
             case "data source": case "server": case "address": case "addr": case "network address":
               DbSrc = (string)connStrBuilder[key];
               DbCnnParams["SERVER"] = (string)connStrBuilder[key];
@@ -152,18 +152,18 @@ namespace Drametix.GeODinXtn
             case "database": case "initial catalog": DbCat = (string)connStrBuilder[key]; DbCnnParams["DATABASE"] = (string)connStrBuilder[key]; break;
             case "user id": case "user": case "uid":
               DbCnnHasUsr = true; 
-              DbCnnUsrKey = (string)key; 
+              DbCnnUsrKey = key; 
               DbCnnUsr = (string)connStrBuilder[key];
               break;
             case "password": case "pwd":
               DbCnnHasPwd = true; 
-              DbCnnPwdKey = (string)key; 
+              DbCnnPwdKey = key; 
               DbCnnPwd = (string)connStrBuilder[key];
               break;
             case "persist security info": case "persistsecurityinfo": 
               DbCnnParams["PERSISTSECURITYINFO"] = (string)connStrBuilder[key]; 
               break;
-            default: DbCnnParams[((string)key).ToUpper()] = (string)connStrBuilder[key]; break;
+            default: DbCnnParams[key.ToUpper()] = (string)connStrBuilder[key]; break;
           }
         }
         //
@@ -182,7 +182,7 @@ namespace Drametix.GeODinXtn
       }
       catch (Exception e)
       {
-        Log.Debug(string.Format("Catch {1}{0}{2}", "\n    ", e.GetType(), e.Message));
+        Log.Debug(string.Format("Catch {1}{0}{2}", GxEnv.LogMsgNewLine, e.GetType(), e.Message));
       }
     }
     //------------------------------
@@ -202,7 +202,7 @@ namespace Drametix.GeODinXtn
         string s_dbPrv = (string.IsNullOrEmpty(DbCnnPrv) ? "<NullOrEmpty>" : DbCnnPrv);
         string sMsg = GxEnv.ResxText("GxDbCnn_Log_ProviderNotSupported", s_dbPrv);
 
-        Log.Warn(string.Format("{1}()@{2}{0}{3}", "\n    ", MethodBase.GetCurrentMethod().Name, DbName, sMsg));
+        Log.Warn(string.Format("{1}()@{2}{0}{3}", GxEnv.LogMsgNewLine, MethodBase.GetCurrentMethod().Name, DbName, sMsg));
       }
     }
 
@@ -216,8 +216,8 @@ namespace Drametix.GeODinXtn
     {
       get
       {
-        char[] cc = { '/', ' ' };
-        return string.Format("{0}{1}{2}", DbSrc ?? "", cc[0], DbCat ?? "").Trim(cc);
+        char[] trimChars = { '/', ' ' };
+        return string.Format("{0}{1}{2}", DbSrc ?? "", trimChars[0], DbCat ?? "").Trim(trimChars);
       }
     }
 
@@ -241,16 +241,13 @@ namespace Drametix.GeODinXtn
     {
       get
       {
-        var theTyp = 
-          (DbCnnPrv == null) ? enumDbTyp.NoValue 
+        return (DbCnnPrv == null) ? enumDbTyp.NoValue 
           : (DbCnnPrv.StartsWith("Microsoft.Jet.OLEDB") || DbCnnPrv.StartsWith("Microsoft.ACE.OLEDB")) ? enumDbTyp.MsAccess 
           : (DbCnnPrv.StartsWith("Microsoft.SQLSERVER.CE.OLEDB")) ? enumDbTyp.MsSdf 
           : (DbCnnPrv.StartsWith("MSDAORA") || DbCnnPrv.StartsWith("OraOLEDB.Oracle")) ? enumDbTyp.Oracle 
           : (DbCnnPrv.StartsWith("SQLOLEDB")) ? enumDbTyp.SQLOLEDB 
           : (DbCnnPrv.StartsWith("MSDASQL")) ? enumDbTyp.ODBC 
           : enumDbTyp.Unknown;
-
-        return theTyp;
       }
     }
 
@@ -520,8 +517,7 @@ namespace Drametix.GeODinXtn
 
       var sCmdText = DbCmdText.Load_ExistingLOCTYPES(loadPrjID);
 
-      var lstLoctyp = DbPrv.LoadData(sCmdText).AsEnumerable().Select(row => row.Field<string>("LOCTYPE")).ToList();
-      return lstLoctyp;
+      return DbPrv.LoadData(sCmdText).AsEnumerable().Select(row => row.Field<string>("LOCTYPE")).ToList();
     }
 
     //-------------------------------------
@@ -539,8 +535,7 @@ namespace Drametix.GeODinXtn
       sCmdText = DbCmdText.Load_ExistingINVIDS("LOC_PRBREG", loadPrjID);
       var ldPrb = DbPrv.LoadData(sCmdText).AsEnumerable().Select(row => row.Field<string>("INVID").Substring(10, 3)).Distinct().Select(typ => string.Format("{0}@PRB", typ)).ToList();
 
-      var lStaType = ldLoc.Union(ldFil).Union(ldPrb).ToList();
-      return lStaType;
+      return ldLoc.Union(ldFil).Union(ldPrb).ToList();
     }
 
     //-------------------------------------

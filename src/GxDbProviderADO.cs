@@ -139,7 +139,7 @@ namespace Drametix.GeODinXtn
                 catch (Exception exc)
                 {
                     #region Logging
-                    this.Log.Debug(string.Format("Catch {1}{0}{2}", "\n    ", exc.GetType(), exc.Message));
+                    this.Log.Debug(string.Format("Catch {1}{0}{2}", GxEnv.LogMsgNewLine, exc.GetType(), exc.Message));
                     #endregion Logging
                     // The message always says "OLE", whichever subclass failed.
                     excMsg = GxEnv.ResxText("GxDbCnn_Exc_StringInvalid", "\n", this.DbName, "OLE");
@@ -154,7 +154,7 @@ namespace Drametix.GeODinXtn
                 catch (Exception exception)
                 {
                     #region Logging
-                    this.Log.Debug(string.Format("Catch {1}{0}{2}", "\n    ", exception.GetType(), exception.Message));
+                    this.Log.Debug(string.Format("Catch {1}{0}{2}", GxEnv.LogMsgNewLine, exception.GetType(), exception.Message));
                     #endregion Logging
                     // A connection that cannot be opened is disposed and set to null again before
                     // the exception is thrown.
@@ -230,7 +230,7 @@ namespace Drametix.GeODinXtn
                 catch (System.Exception exc)
                 {
                     #region Logging
-                    this.Log.Debug(string.Format("Catch {1}{0}{2}", "\n    ", exc.GetType(), exc.Message));
+                    this.Log.Debug(string.Format("Catch {1}{0}{2}", GxEnv.LogMsgNewLine, exc.GetType(), exc.Message));
                     #endregion Logging
                 }
                 finally

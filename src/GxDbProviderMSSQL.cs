@@ -45,11 +45,9 @@ namespace Drametix.GeODinXtn
       bool isMSSQL = gxCnn.DbCnnPrv.ToUpper() == "MSSQL";
       bool isOLEDB = gxCnn.DbCnnPrv.Split('.')[0].ToUpper() == "SQLOLEDB";
 
-      IGxDbProvider gxDbMSSQL = !(isMSSQL|| isOLEDB)
+      return !(isMSSQL|| isOLEDB)
         ? null
         : new GxDbProviderMSSQL(gxCnn);
-
-      return gxDbMSSQL;
     }
 
     #region Provider specific

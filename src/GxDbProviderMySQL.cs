@@ -107,7 +107,7 @@ namespace Drametix.GeODinXtn
         }
         finally
         {
-          if (cmd != null) ((IDisposable)cmd).Dispose();
+          if (cmd != null) cmd.Dispose();
         }
       }
     }

@@ -19,23 +19,23 @@ namespace Drametix.GeODinXtn
         /// <param name="gxCnn">a class container reference of managing GeODin class library database connections.</param>
         private GxDbProviderNpgsql(GxDbConnection gxCnn) : base(gxCnn, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString())
         {
-            NpgsqlConnectionStringBuilder s_npgsqlcsb = new NpgsqlConnectionStringBuilder();
+            NpgsqlConnectionStringBuilder npgCsb = new NpgsqlConnectionStringBuilder();
 
             // Parameter keys are upper-cased before lookup, so DbCnnParams must hold its keys in
             // upper case, such as "SERVER" and "USER_NAME".
-            s_npgsqlcsb.Add("Host", gxCnn.DbCnnParams["Server".ToUpper()]);
-            s_npgsqlcsb.Add("Database", gxCnn.DbCnnParams["Database".ToUpper()]);
+            npgCsb.Add("Host", gxCnn.DbCnnParams["Server".ToUpper()]);
+            npgCsb.Add("Database", gxCnn.DbCnnParams["Database".ToUpper()]);
             // The user and password keys come from the overridden properties below, so the same
             // literal names are used again when UpdateDbCnnLogin replaces them.
-            s_npgsqlcsb.Add(this.ADOCnnUsrKey, gxCnn.DbCnnParams["User_Name".ToUpper()]);
-            s_npgsqlcsb.Add(this.ADOCnnPwdKey, gxCnn.DbCnnParams["Password".ToUpper()]);
+            npgCsb.Add(this.ADOCnnUsrKey, gxCnn.DbCnnParams["User_Name".ToUpper()]);
+            npgCsb.Add(this.ADOCnnPwdKey, gxCnn.DbCnnParams["Password".ToUpper()]);
             // Pooling is switched off, so Remove really closes the server session instead of
             // returning it to an Npgsql pool.
-            s_npgsqlcsb.Add("Pooling", "false");
+            npgCsb.Add("Pooling", "false");
 
             // This replaces the DbCnnStr copied by the base constructor, so any other settings in
             // the project string are not used for PostgreSQL.
-            this.ADOCnnStr = s_npgsqlcsb.ConnectionString;
+            this.ADOCnnStr = npgCsb.ConnectionString;
         }
         #endregion Class Constructor
 

@@ -149,8 +149,8 @@ namespace Drametix.GeODinXtn
             // The log label carries the 32- or 64-bit text, because each process bitness sees its
             // own registry view of data sources.
             string xMsg = GxEnv.ResxText("GxDbPrv_Lab_ODBC_DSN", GxEnv.ResxText32or64Bit);
-            xMsg += "\n    ";
-            xMsg += string.Join("\n    ", enumDsn.ToArray());
+            xMsg += GxEnv.LogMsgNewLine;
+            xMsg += string.Join(GxEnv.LogMsgNewLine, enumDsn.ToArray());
             scLog.Info(xMsg);
             #endregion Log ODBC Data Source Names
 
@@ -169,10 +169,10 @@ namespace Drametix.GeODinXtn
             using (RegistryKey regKey = rootKey.OpenSubKey(@"Software\ODBC\ODBC.INI\ODBC Data Sources"))
             if (regKey != null)
             {
-                foreach (string value in regKey.GetValueNames())
+                foreach (string dsnName in regKey.GetValueNames())
                 {
-                    string desc = regKey.GetValue(value, "").ToString();
-                    yield return value;
+                    string desc = regKey.GetValue(dsnName, "").ToString();
+                    yield return dsnName;
                 }
             }
             yield break;
@@ -185,13 +185,9 @@ namespace Drametix.GeODinXtn
         /// <returns>TRUE if the ODBC DSN channel is available, otherwise FALSE</returns>
         private static bool TryOdbcDsn(string name)
         {
-            var found = false;
-
             // The match is exact and case sensitive, so "MyDsn" does not match "mydsn"; a null
             // name never matches a listed name.
-            found = scOdbcDsn.FindIndex(s => s == name) == -1 ? false : true;
-
-            return found;
+            return scOdbcDsn.FindIndex(s => s == name) == -1 ? false : true;
         }
     }
 }

@@ -153,7 +153,7 @@ namespace Drametix.GeODinXtn
             oleDatTab.CaseSensitive = true;
             if (oleDatTab.CaseSensitive)
             {
-                scLog.Warn(string.Format("{1}{0} {2}", "\n    ", xMsg
+                scLog.Warn(string.Format("{1}{0} {2}", GxEnv.LogMsgNewLine, xMsg
                     , global::Drametix.GeODinXtn.Properties.Resources.GxDBConnection_Exc_OleDbProviders_CaseSensitive));
             }
 
@@ -168,7 +168,7 @@ namespace Drametix.GeODinXtn
             oleSorted.RowFilter = "SOURCES_TYPE=1";
             oleSorted.Sort = "SOURCES_DESCRIPTION";
 
-            object OAR;
+            object regValue;
             DataRowView oleRow;
             for (var i = 0; i <= (oleSorted.Count - 1); i++)
             {
@@ -177,19 +177,19 @@ namespace Drametix.GeODinXtn
                 // HKEY_CLASSES_ROOT\CLSID.
                 string xRegKeyPath = @"HKEY_CLASSES_ROOT\CLSID\" + oleRow["SOURCES_PARSENAME"].ToString();
 
-                OAR = Microsoft.Win32.Registry.GetValue(xRegKeyPath + @"\ProgID", "", "");
-                oleRow["ProgId"] = (OAR == null ? "" : OAR.ToString());
+                regValue = Microsoft.Win32.Registry.GetValue(xRegKeyPath + @"\ProgID", "", "");
+                oleRow["ProgId"] = (regValue == null ? "" : regValue.ToString());
 
                 // When there is no version-independent ProgID, the versioned one is used, so a
                 // lookup by either name finds the row.
-                OAR = Microsoft.Win32.Registry.GetValue(xRegKeyPath + @"\VersionIndependentProgID", "", oleRow["ProgId"]);
-                oleRow["VersionIndependentProgID"] = (OAR == null ? oleRow["ProgId"] : OAR.ToString());
+                regValue = Microsoft.Win32.Registry.GetValue(xRegKeyPath + @"\VersionIndependentProgID", "", oleRow["ProgId"]);
+                oleRow["VersionIndependentProgID"] = (regValue == null ? oleRow["ProgId"] : regValue.ToString());
 
                 #region Formatted output
                 // Each row is added to the message: description padded to 60, ProgId to 30, then
                 // the version-independent id.
                 xMsg = string.Format("{1}{0}    {2,-60}- {3,-30}| {4}"
-                , "\n    ", xMsg
+                , GxEnv.LogMsgNewLine, xMsg
                 , oleRow["SOURCES_DESCRIPTION"]
                 , oleRow["ProgId"]
                 , oleRow["VersionIndependentProgID"]
@@ -213,7 +213,7 @@ namespace Drametix.GeODinXtn
         /// Available Microsoft Jet OLE Database Provider as List of string
         /// -or- an empty or null data set.
         /// </returns>
-        public static List<string> GetMSJetOleDdProviders()
+        public static List<string> GetMSJetOleDbProviders()
         {
             // Jet names are listed newest first by descending text, then ACE names are added;
             // Union also drops duplicates.
@@ -256,7 +256,7 @@ namespace Drametix.GeODinXtn
         {
             // Null is returned when the provider is empty, installed, or neither Jet nor ACE, or
             // when no replacement is installed.
-            string dbjetprovider = null;
+            string altProvider = null;
             var excMsgRows = new List<string>();
 
             if (!string.IsNullOrEmpty(dbProvider))
@@ -266,18 +266,18 @@ namespace Drametix.GeODinXtn
                 {
                     // FirstOrDefault picks the highest sorted Jet name, or an ACE name when no Jet
                     // name is installed.
-                    dbjetprovider = GxDbProviderOLE.GetMSJetOleDdProviders().FirstOrDefault();
+                    altProvider = GxDbProviderOLE.GetMSJetOleDbProviders().FirstOrDefault();
                 }
                 else
                 {
                     if (dbProvider.ToUpper().StartsWith("Microsoft.ACE.OLEDB.".ToUpper())
                         && !GxDbProviderOLE.TryOleDbProvider(dbProvider, ref excMsgRows))
                     {
-                        dbjetprovider = GxDbProviderOLE.GetMSAceOleDbProviders().FirstOrDefault();
+                        altProvider = GxDbProviderOLE.GetMSAceOleDbProviders().FirstOrDefault();
                     }
                 }
             }
-            return dbjetprovider;
+            return altProvider;
         }
 
         /// <summary>
@@ -343,7 +343,7 @@ namespace Drametix.GeODinXtn
             }
             catch (Exception exc)
             {
-                scLog.Debug(string.Format("Catch {1}{0}{2}", "\n    ", exc.GetType(), exc.Message));
+                scLog.Debug(string.Format("Catch {1}{0}{2}", GxEnv.LogMsgNewLine, exc.GetType(), exc.Message));
                 active = false;
             }
 

@@ -17,7 +17,7 @@ namespace Drametix.GeODinXtn
 
     public static void LogStart(string dbCnnName, string cmdText, [System.Runtime.CompilerServices.CallerMemberName] string memberName = "")
     {
-      string msg = "\n    " + cmdText;
+      string msg = FW.GxEnv.LogMsgNewLine + cmdText;
       Log.Debug(string.Format("{0}()@«{1}»...{2}", memberName, dbCnnName, msg));
     }
 

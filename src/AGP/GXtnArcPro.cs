@@ -85,7 +85,7 @@ namespace Drametix.GeODinXtn.AGP
                 if (!Enum.TryParse(String.Format("Pro{0}", GxTheme.ToString()), out GXTheme))
                 {
                     GXTheme = enumGXtnTheme.ProLight;
-                    Instance.Log.Error(String.Format(@"{1}{0}Unknown ArcGIS.Desktop.Framework.ApplicationTheme.{2} was converted to enumGXtnTheme.{3}", "\n    ", MethodInfo.GetCurrentMethod().Name, GxTheme, GXTheme));
+                    Instance.Log.Error(String.Format(@"{1}{0}Unknown ArcGIS.Desktop.Framework.ApplicationTheme.{2} was converted to enumGXtnTheme.{3}", FW.GxEnv.LogMsgNewLine, MethodInfo.GetCurrentMethod().Name, GxTheme, GXTheme));
                 }
                 return GXTheme;
             }
