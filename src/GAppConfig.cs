@@ -454,7 +454,7 @@ namespace Drametix.GeODinXtn
         {
             var grps = new System.Collections.Generic.List<GoDBGroup>();
 
-            string Key, Fmt;
+            string Key, GrpName;
 
             int iSecError = 0;
             var SrcText = ExtractConfigSection(_iniText, "SystemDataBasesGroups", ref iSecError);
@@ -475,11 +475,11 @@ namespace Drametix.GeODinXtn
                         mx = mx.NextMatch())
                 {
                     Key = mx.Groups["key"].Value;
-                    Fmt = mx.Groups["val"].Value;
+                    GrpName = mx.Groups["val"].Value;
 
-                    Log.Info($"{"\t\t"} «{Fmt}»");
+                    Log.Info($"{"\t\t"} «{GrpName}»");
 
-                    grps.Add(new GoDBGroup(Fmt));
+                    grps.Add(new GoDBGroup(GrpName));
                 }
             }
 
@@ -525,7 +525,7 @@ namespace Drametix.GeODinXtn
         {
             var dbs = new System.Collections.Generic.List<GoDBConfig>();
 
-            string Key, Fmt;
+            string Key, DbName;
 
             int iSecError = 0;
             var SrcText = ExtractConfigSection(_iniText, "SystemDataBases", ref iSecError);
@@ -547,18 +547,18 @@ namespace Drametix.GeODinXtn
                             mx = mx.NextMatch())
                 {
                     Key = mx.Groups["key"].Value;
-                    Fmt = mx.Groups["val"].Value;
+                    DbName = mx.Groups["val"].Value;
 
-                    var db = new GoDBConfig(enumDBSrc.SystemDataBase, Fmt);
+                    var db = new GoDBConfig(enumDBSrc.SystemDataBase, DbName);
                     // Hidden databases are still added; only the log line differs.
                     if (db.XtnHide)
                     {
-                        Log.Info($"{"\t\t"} «{Fmt}» is hidden");
+                        Log.Info($"{"\t\t"} «{DbName}» is hidden");
                         dbs.Add(db);
                     }
                     else
                     {
-                        Log.Info($"{"\t\t"} «{Fmt}»");
+                        Log.Info($"{"\t\t"} «{DbName}»");
                         dbs.Add(db);
                     }
                 }
@@ -622,29 +622,26 @@ namespace Drametix.GeODinXtn
         internal static string LoadDBConfig(string name, enumDBSrc source)
         {
             string val;
-            string root;
+            string configFile;
             int iSecError = 0;
 
 
-            string DBName = name;
-            enumDBSrc DBSource = source;
-
-            switch (DBSource)
+            switch (source)
             {
                 case enumDBSrc.UserDataBase:
 
-                    root = GRegistry.GetValue(GRegistry.Key.Database(DBName),
+                    configFile = GRegistry.GetValue(GRegistry.Key.Database(name),
                                                     "DBConfigFile", "").ToString();
 
-                    if (root == "")
+                    if (configFile == "")
                     {
                         val = "";
                     }
                     else
                     {
-                        if (File.Exists(root))
+                        if (File.Exists(configFile))
                         {
-                            val = ExtractConfigSection(ReadAllText(root), "Database", ref iSecError);
+                            val = ExtractConfigSection(ReadAllText(configFile), "Database", ref iSecError);
                         }
                         else
                         {
@@ -658,14 +655,14 @@ namespace Drametix.GeODinXtn
                     // For system databases the section named like the database in geodin.ini is
                     // read first, then [Database] from "<name>.ini" beside geodin.ini is put in
                     // front, so its keys are found first by the first-match lookups.
-                    val = ExtractConfigSection(GAppConfig.Instance.IniText, DBName, ref iSecError);
+                    val = ExtractConfigSection(GAppConfig.Instance.IniText, name, ref iSecError);
 
-                    string root1 = Path.Combine(GAppConfig.Instance.IniFolder,
-                                                DBName + ".ini");
+                    string dbIniFile = Path.Combine(GAppConfig.Instance.IniFolder,
+                                                name + ".ini");
 
-                    if (File.Exists(root1))
+                    if (File.Exists(dbIniFile))
                     {
-                        val = ExtractConfigSection(ReadAllText(root1), "Database", ref iSecError)
+                        val = ExtractConfigSection(ReadAllText(dbIniFile), "Database", ref iSecError)
                                 + "\r\n" + val;
                     }
                     break;
@@ -746,18 +743,18 @@ namespace Drametix.GeODinXtn
                                                                         Path.DirectorySeparatorChar,
                                                                         Path.AltDirectorySeparatorChar,
                                                                         };
-                                    var x = val.Substring(mx.Index, mx.Length);
+                                    var matchText = val.Substring(mx.Index, mx.Length);
 
                                     // Trailing separators are trimmed and one is added back, so
                                     // "C:\Data\" and "C:\Data" both give "Data
                                     // Source=C:\Data\rest".
-                                    var y = x.Replace("$%GEODINROOT$",
+                                    var resolvedText = matchText.Replace("$%GEODINROOT$",
                                                 GAppConfig.Instance.System_ProgramData.TrimEnd(FolderSeparators) 
                                                         + Path.DirectorySeparatorChar);
 
                                     // Replaces every occurrence of the matched text in the string,
                                     // not only the matched position.
-                                    val = val.Replace(x, y);
+                                    val = val.Replace(matchText, resolvedText);
                                 }
                             }
 
