@@ -73,11 +73,10 @@ namespace Drametix.GeODinXtn
           {
             using (Geodatabase dataGDB = new Geodatabase(new FileGeodatabaseConnectionPath(PkgURI(pkgPath))))
             {
-              bool tabs = true;
-              // Exits_Tab returns null when the table list cannot be read, so the comparison with
+              // Exists_Tab returns null when the table list cannot be read, so the comparison with
               // true treats both "a table is missing" and "the check failed" as not being a
               // package.
-              if (tabs != Exits_Tab(dataGDB, "geodin_xtn_pkginfo", "geodin_xtn_pkglock", "geodin_xtn_pkgused")) 
+              if (Exists_Tab(dataGDB, "geodin_xtn_pkginfo", "geodin_xtn_pkglock", "geodin_xtn_pkgused") != true)
               {
                 outInnResult.ErrorMessage = "Geodatabase is not a gXtn-Package!";
                 outInnResult.Tag = GxPkgSettings.Empty;
@@ -295,7 +294,7 @@ namespace Drametix.GeODinXtn
     } //Save_GoQuery
 
     //--
-    private bool? Exits_Tab(Geodatabase pkgGDB, params string[] args)
+    private bool? Exists_Tab(Geodatabase pkgGDB, params string[] args)
     {
       bool? result = true;
       try
@@ -327,7 +326,7 @@ namespace Drametix.GeODinXtn
         result = null;
       }
       return result;
-    }//Exits_Tab
+    }//Exists_Tab
 
     //--
     private void Open_Tab_pkgused(Geodatabase dataGDB)
@@ -352,22 +351,22 @@ namespace Drametix.GeODinXtn
             row["DOC_HOST"] = Val_DOC_HOST;
             row["DOC_PATH"] = Val_DOC_PATH;
             row["UPD_USER"] = Val_USER;
-            row["UPD_DATE"] = (DateTime)DateTime.Now;
+            row["UPD_DATE"] = DateTime.Now;
             row.Store();
           }
           else
           {
             rowBuffer = dataTab.CreateRowBuffer();
             rowBuffer["DOC_UID"] = Val_DOC_UID;
-            rowBuffer["DOC_OPT"] = (int)0; //-1 = close, 0 = open, 1 = edit
+            rowBuffer["DOC_OPT"] = 0; //-1 = close, 0 = open, 1 = edit
             rowBuffer["DOC_DESC"] = Val_DOC_DESC;  // name-space, client-name, ... 
             rowBuffer["DOC_NAME"] = Val_DOC_NAME;
             rowBuffer["DOC_HOST"] = Val_DOC_HOST;
             rowBuffer["DOC_PATH"] = Val_DOC_PATH;
             rowBuffer["INS_USER"] = Val_USER;
-            rowBuffer["INS_DATE"] = (DateTime)DateTime.Now;
+            rowBuffer["INS_DATE"] = DateTime.Now;
             rowBuffer["UPD_USER"] = Val_USER;
-            rowBuffer["UPD_DATE"] = (DateTime)DateTime.Now;
+            rowBuffer["UPD_DATE"] = DateTime.Now;
             row = dataTab.CreateRow(rowBuffer);
           }
 
@@ -407,7 +406,7 @@ namespace Drametix.GeODinXtn
           if (rowCursor.MoveNext())
           {
             row = rowCursor.Current;
-            row["APP_OPT"] = (int)1;
+            row["APP_OPT"] = 1;
             row["APP_PID"] = Val_APP_PID;
             row["APP_NAME"] = Val_APP_NAME;
             row["UPD_USER"] = Val_USER;
@@ -423,12 +422,12 @@ namespace Drametix.GeODinXtn
             rowBuffer["APP_DESC"] = Val_APP_DESC;
             rowBuffer["APP_HOST"] = Val_APP_HOST;
             rowBuffer["INS_USER"] = Val_USER;
-            rowBuffer["INS_DATE"] = (DateTime)DateTime.Now;
-            rowBuffer["APP_OPT"] = (int)1; //-1 = close, 0 = open, 1 = edit
+            rowBuffer["INS_DATE"] = DateTime.Now;
+            rowBuffer["APP_OPT"] = 1; //-1 = close, 0 = open, 1 = edit
             rowBuffer["APP_PID"] = Val_APP_PID;
             rowBuffer["APP_NAME"] = Val_APP_NAME;
             rowBuffer["UPD_USER"] = Val_USER;
-            rowBuffer["UPD_DATE"] = (DateTime)DateTime.Now;
+            rowBuffer["UPD_DATE"] = DateTime.Now;
             row = dataTab.CreateRow(rowBuffer);
           }
 
@@ -452,7 +451,7 @@ namespace Drametix.GeODinXtn
       using (Table dataTab = dataGDB.OpenDataset<Table>("geodin_xtn_pkglock"))
       {
         string whereClause = string.Format("({0} = '{1}') AND ({2} = {3}) AND ({4} = '{5}') AND ({6} = {7})",
-                             "DOC_UID", SqlText(Val_DOC_UID), "APP_OPT", (int)1, "APP_HOST", SqlText(Val_APP_HOST), "APP_PID", Val_APP_PID);
+                             "DOC_UID", SqlText(Val_DOC_UID), "APP_OPT", 1, "APP_HOST", SqlText(Val_APP_HOST), "APP_PID", Val_APP_PID);
         QueryFilter queryFilter = null;
         RowCursor rowCursor = null;
         Row row = null;
@@ -463,7 +462,7 @@ namespace Drametix.GeODinXtn
           if (rowCursor.MoveNext())
           {
             row = rowCursor.Current;
-            row["APP_OPT"] = (int)-1; //-1 = close, 0 = open, 1 = edit
+            row["APP_OPT"] = -1; //-1 = close, 0 = open, 1 = edit
             row["UPD_USER"] = Val_USER;
             row["UPD_DATE"] = Val_DATE;
             row.Store();
@@ -506,7 +505,7 @@ namespace Drametix.GeODinXtn
     {
       using (Table dataTab = dataGDB.OpenDataset<Table>("geodin_xtn_pkginfo"))
       {
-        string whereClause = string.Format("({0} = {1}) AND ({2} = '{3}')", "PKG_OPT", (int)0, "PKG_DESC", "GxPkgConf");
+        string whereClause = string.Format("({0} = {1}) AND ({2} = '{3}')", "PKG_OPT", 0, "PKG_DESC", GxPkgSettings.Desc);
         QueryFilter queryFilter = null;
         RowCursor rowCursor = null;
         RowBuffer rowBuffer = null;
@@ -521,13 +520,13 @@ namespace Drametix.GeODinXtn
             row["PKG_TEXT"] = pkgSettings.PKG_TEXT();
             row["PKG_DATA"] = pkgSettings.PKG_DATA();
             row["UPD_USER"] = Val_USER;
-            row["UPD_DATE"] = (DateTime)DateTime.Now;
+            row["UPD_DATE"] = DateTime.Now;
             row.Store();
           }
           else
           {
             rowBuffer = dataTab.CreateRowBuffer();
-            rowBuffer["PKG_DESC"] = (string)"GxPkgConf";
+            rowBuffer["PKG_DESC"] = GxPkgSettings.Desc;
             rowBuffer["PKG_UID"] = pkgSettings.PKG_UID;
             rowBuffer["PKG_NAME"] = pkgSettings.PKG_NAME;
             // A new row takes PKG_OPT from the settings. If that value is not 0,
@@ -537,9 +536,9 @@ namespace Drametix.GeODinXtn
             rowBuffer["PKG_TEXT"] = pkgSettings.PKG_TEXT();
             rowBuffer["PKG_DATA"] = pkgSettings.PKG_DATA();
             rowBuffer["INS_USER"] = Val_USER;
-            rowBuffer["INS_DATE"] = (DateTime)DateTime.Now;
+            rowBuffer["INS_DATE"] = DateTime.Now;
             rowBuffer["UPD_USER"] = Val_USER;
-            rowBuffer["UPD_DATE"] = (DateTime)DateTime.Now;
+            rowBuffer["UPD_DATE"] = DateTime.Now;
             row = dataTab.CreateRow(rowBuffer);                    
           }
           
@@ -564,7 +563,7 @@ namespace Drametix.GeODinXtn
       GxPkgSettings sqlPkgSettings = null;
       using (Table dataTab = dataGDB.OpenDataset<Table>("geodin_xtn_pkginfo"))
       {
-        string whereClause = string.Format("({0} = {1}) AND ({2} = '{3}')", "PKG_OPT", (int)0, "PKG_DESC", "GxPkgConf");
+        string whereClause = string.Format("({0} = {1}) AND ({2} = '{3}')", "PKG_OPT", 0, "PKG_DESC", GxPkgSettings.Desc);
         QueryFilter queryFilter = null;
         RowCursor rowCursor = null;
         Row row = null;
@@ -583,13 +582,13 @@ namespace Drametix.GeODinXtn
             }
             else
             {
-              Log.Error(string.Format("{1}{0}{2} not saved!", GxEnv.LogMsgNewLine, MethodBase.GetCurrentMethod().Name, "GxPkgConf"));
+              Log.Error(string.Format("{1}{0}{2} not saved!", GxEnv.LogMsgNewLine, MethodBase.GetCurrentMethod().Name, GxPkgSettings.Desc));
               sqlPkgSettings = GxPkgSettings.Empty;
             }//else
           }
           else
           {
-            Log.Error(string.Format("{1}{0}{2} not found!", GxEnv.LogMsgNewLine, MethodBase.GetCurrentMethod().Name, "GxPkgConf"));
+            Log.Error(string.Format("{1}{0}{2} not found!", GxEnv.LogMsgNewLine, MethodBase.GetCurrentMethod().Name, GxPkgSettings.Desc));
             sqlPkgSettings = GxPkgSettings.Empty;
           }//else
 
@@ -616,7 +615,7 @@ namespace Drametix.GeODinXtn
 
       using (Table dataTab = pkgGDB.OpenDataset<Table>("geodin_xtn_pkginfo"))
       {
-        string whereClause = string.Format("({0} = {1}) AND ({2} = '{3}') AND ({4} = '{5}')", "PKG_OPT", (int)0, "PKG_DESC", "GxDBConf", "PKG_NAME", SqlText(goDB.Name));
+        string whereClause = string.Format("({0} = {1}) AND ({2} = '{3}') AND ({4} = '{5}')", "PKG_OPT", 0, "PKG_DESC", GoDataBase.Desc, "PKG_NAME", SqlText(goDB.Name));
         QueryFilter queryFilter = null;
         RowCursor rowCursor = null;
         RowBuffer rowBuffer = null;
@@ -631,22 +630,22 @@ namespace Drametix.GeODinXtn
             row["PKG_TEXT"] = goDB.Info;
             row["PKG_DATA"] = Compress(goDB);
             row["UPD_USER"] = Val_USER;
-            row["UPD_DATE"] = (DateTime)DateTime.Now;
+            row["UPD_DATE"] = DateTime.Now;
             row.Store();
           }
           else
           {
             rowBuffer = dataTab.CreateRowBuffer();
-            rowBuffer["PKG_DESC"] = (string)"GxDBConf";
+            rowBuffer["PKG_DESC"] = GoDataBase.Desc;
             rowBuffer["PKG_UID"] = goDB.PkgID;
             rowBuffer["PKG_NAME"] = goDB.Name;
-            rowBuffer["PKG_OPT"] = (int)0;
+            rowBuffer["PKG_OPT"] = 0;
             rowBuffer["INS_USER"] = Val_USER;
-            rowBuffer["INS_DATE"] = (DateTime)DateTime.Now;
+            rowBuffer["INS_DATE"] = DateTime.Now;
             rowBuffer["PKG_TEXT"] = goDB.Info;
             rowBuffer["PKG_DATA"] = Compress(goDB);
             rowBuffer["UPD_USER"] = Val_USER;
-            rowBuffer["UPD_DATE"] = (DateTime)DateTime.Now;
+            rowBuffer["UPD_DATE"] = DateTime.Now;
             row = dataTab.CreateRow(rowBuffer);
           }
 
@@ -671,7 +670,7 @@ namespace Drametix.GeODinXtn
 
       using (Table dataTab = pkgGDB.OpenDataset<Table>("geodin_xtn_pkginfo"))
       {
-        string whereClause = string.Format("({0} = {1}) AND ({2} = '{3}') AND ({4} = '{5}')", "PKG_OPT", (int)0, "PKG_DESC", "GxDBConf", "PKG_NAME", SqlText(goDB.Name));
+        string whereClause = string.Format("({0} = {1}) AND ({2} = '{3}') AND ({4} = '{5}')", "PKG_OPT", 0, "PKG_DESC", GoDataBase.Desc, "PKG_NAME", SqlText(goDB.Name));
         QueryFilter queryFilter = null;
         RowCursor rowCursor = null;
         RowBuffer rowBuffer = null;
@@ -705,7 +704,7 @@ namespace Drametix.GeODinXtn
     {
       GoDataBase goDB = null;
       List<GoDataBase> _goDBs = new List<GoDataBase>();
-      string whereClause = string.Format("({0} = {1}) AND ({2} = '{3}')", "PKG_OPT", (int)0, "PKG_DESC", "GxDBConf");
+      string whereClause = string.Format("({0} = {1}) AND ({2} = '{3}')", "PKG_OPT", 0, "PKG_DESC", GoDataBase.Desc);
 
       try
       {
@@ -756,7 +755,7 @@ namespace Drametix.GeODinXtn
             row["QRY_NOTES"] = "none";
             row["QRY_DATA"] = Compress(goQry);
             row["UPD_USER"] = Val_USER;
-            row["UPD_DATE"] = (DateTime)DateTime.Now;
+            row["UPD_DATE"] = DateTime.Now;
             row.Store();
           }
           else
@@ -766,15 +765,15 @@ namespace Drametix.GeODinXtn
             rowBuffer["PRJ_ID"] = goQry.PrjID;
             rowBuffer["QRY_UID"] = goQry.UID;
             rowBuffer["QRY_DESC"] = goQry.PkgDesc;
-            rowBuffer["QRY_OPT"] = (int)0; //-1 = close, 0 = open, 1 = edit
+            rowBuffer["QRY_OPT"] = 0; //-1 = close, 0 = open, 1 = edit
             rowBuffer["QRY_OWNER"] = goQry.Owner;
             rowBuffer["INS_USER"] = Val_USER;
-            rowBuffer["INS_DATE"] = (DateTime)DateTime.Now;
+            rowBuffer["INS_DATE"] = DateTime.Now;
             rowBuffer["QRY_NAME"] = goQry.Name;
             rowBuffer["QRY_NOTES"] = "none";
             rowBuffer["QRY_DATA"] = Compress(goQry);
             rowBuffer["UPD_USER"] = Val_USER;
-            rowBuffer["UPD_DATE"] = (DateTime)DateTime.Now;
+            rowBuffer["UPD_DATE"] = DateTime.Now;
             row = dataTab.CreateRow(rowBuffer);
           }
 

@@ -77,17 +77,17 @@ namespace Drametix.GeODinXtn.AGP
         {
             get
             {
-                ApplicationTheme GxTheme = FrameworkApplication.ApplicationTheme;
-                enumGXtnTheme GXTheme;
+                ApplicationTheme appTheme = FrameworkApplication.ApplicationTheme;
+                enumGXtnTheme gxtnTheme;
                 // The host theme name is prefixed with "Pro" and parsed by name; any host theme
                 // without a matching enumGXtnTheme member falls back to ProLight and logs an
                 // error.
-                if (!Enum.TryParse(String.Format("Pro{0}", GxTheme.ToString()), out GXTheme))
+                if (!Enum.TryParse(String.Format("Pro{0}", appTheme.ToString()), out gxtnTheme))
                 {
-                    GXTheme = enumGXtnTheme.ProLight;
-                    Instance.Log.Error(String.Format(@"{1}{0}Unknown ArcGIS.Desktop.Framework.ApplicationTheme.{2} was converted to enumGXtnTheme.{3}", FW.GxEnv.LogMsgNewLine, MethodInfo.GetCurrentMethod().Name, GxTheme, GXTheme));
+                    gxtnTheme = enumGXtnTheme.ProLight;
+                    Instance.Log.Error(String.Format(@"{1}{0}Unknown ArcGIS.Desktop.Framework.ApplicationTheme.{2} was converted to enumGXtnTheme.{3}", FW.GxEnv.LogMsgNewLine, MethodInfo.GetCurrentMethod().Name, appTheme, gxtnTheme));
                 }
-                return GXTheme;
+                return gxtnTheme;
             }
         }
 
