@@ -145,7 +145,7 @@ namespace Drametix.GeODinXtn
     /// </summary>
     public GoCoordSystem Clone()
     {
-      GoCoordSystem result = new GoCoordSystem()
+      return new GoCoordSystem()
       {
         Wkid = this.Wkid,
         Wkt = this.Wkt,
@@ -155,8 +155,6 @@ namespace Drametix.GeODinXtn
         VcsWkt = this.VcsWkt,
         Name = this.Name
       };
-
-      return result;
     }
     #endregion
   }

@@ -103,7 +103,7 @@ namespace Drametix.GeODinXtn {
             // configuration is used. The package UID, name and text then always override the
             // decompressed values.
             if (pkgData != null) {
-                goDB = GxPkgData<GoDataBase>.Decompress(pkgData) as GoDataBase;
+                goDB = GxPkgData<GoDataBase>.Decompress(pkgData);
             }
             goDB = goDB == null ? new GoDataBase(enumDBSrc.GxPkgDataBase, "") : goDB;
             goDB.IsPresent = true;
@@ -177,11 +177,11 @@ namespace Drametix.GeODinXtn {
         /// </summary>
         public string ConfigTblOwner() {
             string owners = GAppConfig.ExtractConfigStrParameter(Config, "Owner", null);
-            string dbUsr = owners;
+            string tblOwner = owners;
             if (!string.IsNullOrEmpty(owners)) {
-                dbUsr = owners.Split(',')[0].Trim();
+                tblOwner = owners.Split(',')[0].Trim();
             }
-            return dbUsr;
+            return tblOwner;
         }
         /// <summary>
         /// The second Owner entry is the index owner, and a single entry is used for both. For "A,
@@ -189,16 +189,16 @@ namespace Drametix.GeODinXtn {
         /// </summary>
         public string ConfigIdxOwner() {
             string owners = GAppConfig.ExtractConfigStrParameter(Config, "Owner", null);
-            string dbIdx = owners;
+            string idxOwner = owners;
             if (!string.IsNullOrEmpty(owners)) {
                 if (owners.Split(',').Length == 1) {
-                    dbIdx = owners.Split(',')[0].Trim();
+                    idxOwner = owners.Split(',')[0].Trim();
                 }
                 else {
-                    dbIdx = owners.Split(',')[1].Trim();
+                    idxOwner = owners.Split(',')[1].Trim();
                 }
             }
-            return dbIdx;
+            return idxOwner;
         }
         /// <summary>
         /// Without ObjOwner the connection user is used, or "" when there is no connection.
@@ -338,12 +338,12 @@ namespace Drametix.GeODinXtn {
                 // Union removes duplicates by the default equality of the query objects. The
                 // combined list keeps the order location types, location queries, GLQ queries,
                 // inventory types, inventory queries.
-                var files = locTyps.Union(locQrys).Union(locGlqs).Union(invTyps).Union(invQrys);
+                var qrys = locTyps.Union(locQrys).Union(locGlqs).Union(invTyps).Union(invQrys);
 
                 // The sequence is returned before the finally block closes a connection opened
                 // here. The query lists above are already materialized, so closing does not affect
                 // them.
-                return files;
+                return qrys;
             }
             catch (Exception exc) {
                 Log.Fatal(string.Format("Catch {0} @List_Queries(){1}{2}"
@@ -432,9 +432,9 @@ namespace Drametix.GeODinXtn {
             // group rows together under that name.
             var queries = from cnt in allCounts
                           join obj in allObjs on cnt.GRP_NAME equals obj.NAME into grObjs
-                          let hasObj = grObjs.Where(o => o.NAME == cnt.GRP_NAME).FirstOrDefault()
-                          where hasObj != null
-                          select GoQuery.QryOBJ(this, prjID, code, cnt.GRP_NAME, hasObj.ID, hasObj.OPT, hasObj.OWNER, cnt.GRP_COUNT);
+                          let qryObj = grObjs.Where(o => o.NAME == cnt.GRP_NAME).FirstOrDefault()
+                          where qryObj != null
+                          select GoQuery.QryOBJ(this, prjID, code, cnt.GRP_NAME, qryObj.ID, qryObj.OPT, qryObj.OWNER, cnt.GRP_COUNT);
             return queries.ToList();
         }
         IEnumerable<IGoQuery> List_QryGLQ(string prjID = DbPrjID) {
@@ -724,9 +724,9 @@ namespace Drametix.GeODinXtn {
         string Build_DbUID() {
             string result = null;
             string nxtDbUID = null;
-            List<string> alreadyInUse = (from dbkey in GXtn.Data.DataBases
-                                         where !string.IsNullOrEmpty(dbkey.DbUID)
-                                         select dbkey.DbUID).ToList();
+            List<string> alreadyInUse = (from db in GXtn.Data.DataBases
+                                         where !string.IsNullOrEmpty(db.DbUID)
+                                         select db.DbUID).ToList();
             // Probes db0001 up to db0FFF in order and takes the first UID no other database holds.
             // If all 4095 are taken, null is returned and Save stores the database with a null
             // DbUID.

@@ -31,20 +31,20 @@ namespace Drametix.GeODinXtn
         { 
             get
             {
-                string ex;
+                string excText;
                 if (string.IsNullOrEmpty(File))
                 {
-                    ex = "File/Source is not defined";
+                    excText = "File/Source is not defined";
                 }
                 else if (!System.IO.File.Exists(File))
                 {
-                    ex = string.Format("File {0} does not exists!", File);
+                    excText = string.Format("File {0} does not exists!", File);
                 }
                 else
                 {
-                    ex = base.ExceptionText;
+                    excText = base.ExceptionText;
                 }
-                return ex;
+                return excText;
             }
             set { base.ExceptionText = value; } }
         

@@ -80,36 +80,30 @@ namespace Drametix.GeODinXtn
 
     internal static IGoQuery TypALL(GoDataBase dbRef, string prjID)
     {
-      GoQuery tmp = new GoQuery(dbRef, prjID, enumResxImgCode.GxTypALL, Resources.GoTypALL_Name, null, 0, 0, "", 1, "LOCTYPES");
-      return tmp as IGoQuery;
+      return new GoQuery(dbRef, prjID, enumResxImgCode.GxTypALL, Resources.GoTypALL_Name, null, 0, 0, "", 1, "LOCTYPES");
     }
 
     internal static IGoQuery TypLOC(GoDataBase dbRef, string prjID, string genNAME, string genTYPE, long genOPT)
     {
-      GoQuery tmp = new GoQuery(dbRef, prjID, enumResxImgCode.GxTypLOC, genNAME, genTYPE, 0, genOPT, "", 1, genTYPE);
-      return tmp as IGoQuery;
+      return new GoQuery(dbRef, prjID, enumResxImgCode.GxTypLOC, genNAME, genTYPE, 0, genOPT, "", 1, genTYPE);
     }
 
     internal static IGoQuery TypINV(GoDataBase dbRef, string prjID, string invNAME, string invTYPE, long invOPT)
     {
-      GoQuery tmp = new GoQuery(dbRef, prjID, enumResxImgCode.GxTypINV, invNAME, invTYPE, 0, invOPT, "", 1, invTYPE);
-      return tmp as IGoQuery;
+      return new GoQuery(dbRef, prjID, enumResxImgCode.GxTypINV, invNAME, invTYPE, 0, invOPT, "", 1, invTYPE);
     }
 
     internal static IGoQuery QryOBJ(GoDataBase dbRef, string prjID, enumResxImgCode code, string objNAME, int objID, long objOPT, string objOWNER, int cnt)
     {
       string info = string.Format("ID: {0}", objID.ToString());
-      GoQuery tmp = new GoQuery(dbRef, prjID, code, objNAME, null, objID, objOPT, objOWNER, cnt, info);
-      return tmp as IGoQuery;
+      return new GoQuery(dbRef, prjID, code, objNAME, null, objID, objOPT, objOWNER, cnt, info);
     }
 
     internal static IGoQuery QryGLQ(GoDataBase dbRef, string prjID, int glqID, string opCOMMENT, long objOPT, string objOWNER, string info)
     {
       string objNAME = string.Format("{0} [{1}]", opCOMMENT ?? "GLQ", glqID.ToString());
 
-      GoQuery tmp = new GoQuery(dbRef, prjID, enumResxImgCode.GxQryGLQ, objNAME, null, glqID, objOPT, objOWNER, 1, info);
-
-      return tmp as IGoQuery;
+      return new GoQuery(dbRef, prjID, enumResxImgCode.GxQryGLQ, objNAME, null, glqID, objOPT, objOWNER, 1, info);
     }
 
 
@@ -117,17 +111,14 @@ namespace Drametix.GeODinXtn
     internal static GoQuery QryDEF(object objPrjID, object objDESC, object objNAME, object objOWNER)
     {
       string prjID = objPrjID != null ? objPrjID.ToString() : "_none_";
-      enumResxImgCode PkgDesc = ParsePkgDesc(objDESC);
+      enumResxImgCode pkgDESC = ParsePkgDesc(objDESC);
       string name = objNAME != null ? objNAME.ToString() : "_none_";
-      if (objDESC != null) { objDESC.ToString(); } else { enumResxImgCode.GxQryDEF.ToString(); }
       string owner = objOWNER != null ? objOWNER.ToString() : "";
       string info = "";
 
       // A Safe of -9 matches none of the ExceptionText cases, so such a query reports only the
       // base exception text.
-      GoQuery tmp = new GoQuery(null, prjID, PkgDesc, name, null, 0, 0, owner, -9, info);
-
-      return tmp;
+      return new GoQuery(null, prjID, pkgDESC, name, null, 0, 0, owner, -9, info);
     }
 
 
@@ -166,7 +157,7 @@ namespace Drametix.GeODinXtn
         pkgDESC = enumResxImgCode.GxQryDEF;
 
       // Validate int range for XQryXXX codes
-      else if (46 < (int)pkgDESC && (int)pkgDESC < 54)
+      else if (pkgDESC.IsGxQuery())
       {
         // valid code, keep it
       }
@@ -661,7 +652,7 @@ namespace Drametix.GeODinXtn
       {
         // When the data cannot be turned into a GoQuery, the query is rebuilt from the plain
         // column values below.
-        qry = GxPkgData<GoQuery>.Decompress(objDATA) as GoQuery;
+        qry = GxPkgData<GoQuery>.Decompress(objDATA);
       }
 
       if (qry == null)
